@@ -1,0 +1,8 @@
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+
+namespace Lannera.Afx.Services.ReportingServices
+{
+    [GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+    public delegate void LogonUserCompletedEventHandler(object sender, AsyncCompletedEventArgs e);
+}

@@ -1,0 +1,7 @@
+using System.CodeDom.Compiler;
+
+namespace Lannera.Afx.Services.ReportingServices
+{
+    [GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+    public delegate void ResetExecution2CompletedEventHandler(object sender, ResetExecution2CompletedEventArgs e);
+}

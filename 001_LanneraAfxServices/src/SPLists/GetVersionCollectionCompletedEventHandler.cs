@@ -1,0 +1,7 @@
+using System.CodeDom.Compiler;
+
+namespace Lannera.Afx.Services.SPLists
+{
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+    public delegate void GetVersionCollectionCompletedEventHandler(object sender, GetVersionCollectionCompletedEventArgs e);
+}
