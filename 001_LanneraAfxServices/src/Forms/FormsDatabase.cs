@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Data.Objects;
+using System.Data.Entity.Core.Objects;
 using System.Linq;
-using Lannera.Afx.Core.Exceptions;
-using Lannera.Afx.Core.Utility;
-using Lannera.Afx.Services.Common;
 using Lannera.Afx.Services.Performance.Entities;
 using Lannera.Afx.Services.Notifications;
 using Lannera.Afx.ComponentModel;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Lannera.Afx.Services.Audits.Entities;
 
 namespace Lannera.Afx.Admin.Audit
 {

@@ -3,6 +3,7 @@ using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
 using System.Data.Entity.Core.Objects;
 using Lannera.Afx.ComponentModel;
+using Lannera.Afx.Services.Audits.Entities;
 
 namespace Lannera.Afx.Admin.Audit
 {

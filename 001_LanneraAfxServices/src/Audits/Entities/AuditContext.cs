@@ -29,36 +29,36 @@ namespace Lannera.Afx.Services.Audits.Entities
             // procedure always receives all eight parameters, with a database null where no value
             // was given.
             var userIDParameter = userID.HasValue ?
-                new System.Data.Objects.ObjectParameter("UserID", userID) :
-                new System.Data.Objects.ObjectParameter("UserID", typeof(long));
+                new System.Data.Entity.Core.Objects.ObjectParameter("UserID", userID) :
+                new System.Data.Entity.Core.Objects.ObjectParameter("UserID", typeof(long));
 
             var sourceParameter = source != null ?
-                new System.Data.Objects.ObjectParameter("Source", source) :
-                new System.Data.Objects.ObjectParameter("Source", typeof(string));
+                new System.Data.Entity.Core.Objects.ObjectParameter("Source", source) :
+                new System.Data.Entity.Core.Objects.ObjectParameter("Source", typeof(string));
 
             var actionParameter = action != null ?
-                new System.Data.Objects.ObjectParameter("Action", action) :
-                new System.Data.Objects.ObjectParameter("Action", typeof(string));
+                new System.Data.Entity.Core.Objects.ObjectParameter("Action", action) :
+                new System.Data.Entity.Core.Objects.ObjectParameter("Action", typeof(string));
 
             var descriptionParameter = description != null ?
-                new System.Data.Objects.ObjectParameter("Description", description) :
-                new System.Data.Objects.ObjectParameter("Description", typeof(string));
+                new System.Data.Entity.Core.Objects.ObjectParameter("Description", description) :
+                new System.Data.Entity.Core.Objects.ObjectParameter("Description", typeof(string));
 
             var isCriticalParameter = isCritical.HasValue ?
-                new System.Data.Objects.ObjectParameter("IsCritical", isCritical) :
-                new System.Data.Objects.ObjectParameter("IsCritical", typeof(bool));
+                new System.Data.Entity.Core.Objects.ObjectParameter("IsCritical", isCritical) :
+                new System.Data.Entity.Core.Objects.ObjectParameter("IsCritical", typeof(bool));
 
             var isExceptionParameter = isException.HasValue ?
-                new System.Data.Objects.ObjectParameter("IsException", isException) :
-                new System.Data.Objects.ObjectParameter("IsException", typeof(bool));
+                new System.Data.Entity.Core.Objects.ObjectParameter("IsException", isException) :
+                new System.Data.Entity.Core.Objects.ObjectParameter("IsException", typeof(bool));
 
             var entityIDParameter = entityID.HasValue ?
-                new System.Data.Objects.ObjectParameter("EntityID", entityID) :
-                new System.Data.Objects.ObjectParameter("EntityID", typeof(long));
+                new System.Data.Entity.Core.Objects.ObjectParameter("EntityID", entityID) :
+                new System.Data.Entity.Core.Objects.ObjectParameter("EntityID", typeof(long));
 
             var itemIDParameter = itemID.HasValue ?
-                new System.Data.Objects.ObjectParameter("ItemID", itemID) :
-                new System.Data.Objects.ObjectParameter("ItemID", typeof(long));
+                new System.Data.Entity.Core.Objects.ObjectParameter("ItemID", itemID) :
+                new System.Data.Entity.Core.Objects.ObjectParameter("ItemID", typeof(long));
 
             // The function name and parameter names must match the imported function in the model,
             // or the call fails at run time.

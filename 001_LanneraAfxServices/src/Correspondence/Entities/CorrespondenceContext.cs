@@ -4,7 +4,7 @@ namespace Lannera.Afx.Services.Correspondence.Entities
     using System.Data.Entity;
     using System.Data.Entity.Infrastructure;
     using System.ComponentModel.DataAnnotations.Schema;
-    using System.Data.Objects;
+    using System.Data.Entity.Core.Objects;
     
     public class CorrespondenceContext : DbContext
     {

@@ -3,7 +3,7 @@ namespace Lannera.Afx.Services.Forms.Entities
     using System;
     using System.Data.Entity;
     using System.Data.Entity.Infrastructure;
-    using System.Data.Objects;
+    using System.Data.Entity.Core.Objects;
     
     /// <summary>
     /// Database-first context: the model comes from the mapping named by the FormContext connection

@@ -1,0 +1,23 @@
+using System;
+using System.Collections.Generic;
+using Lannera.Afx.Services.Audits.Entities;
+
+namespace Lannera.Afx.Admin.Audit
+{
+    /// <summary>
+    /// Lookup for audit sources. Cancelled rows are filtered out by AfxAdminAuditDatabase.
+    /// </summary>
+    public class Source
+    {
+        public Source()
+        {
+            Histories = new HashSet<History>();
+        }
+
+        public short SourceID { get; set; }
+        public string Name { get; set; }
+        public bool IsCancelled { get; set; }
+
+        public virtual ICollection<History> Histories { get; set; }
+    }
+}
