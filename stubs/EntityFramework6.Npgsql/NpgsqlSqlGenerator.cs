@@ -1,0 +1,470 @@
+// Part of the stand-in for the EntityFramework6.Npgsql provider (see NpgsqlServices.cs): turns
+// Entity Framework command trees into PostgreSQL SQL. Each relational node becomes a subquery
+// whose columns get fresh names; nested row values are flattened into columns by their property
+// path. Store names are lower-cased and quoted, as the schema script creates them unquoted.
+// Constants go out as parameters.
+using System;
+using System.Collections.Generic;
+using System.Data.Entity.Core.Common.CommandTrees;
+using System.Data.Entity.Core.Metadata.Edm;
+using System.Linq;
+
+namespace Npgsql
+{
+    internal sealed class NpgsqlSqlGenerator
+    {
+        private sealed class Col
+        {
+            public string Path;
+            public string Name;
+            public TypeUsage Type;
+        }
+
+        private sealed class Rel
+        {
+            public string Sql;
+            public List<Col> Cols;
+        }
+
+        private sealed class Scope
+        {
+            public string Alias;
+            public List<Col> Cols;
+        }
+
+        private readonly Dictionary<string, Scope> _scopes = new Dictionary<string, Scope>();
+        private int _names;
+
+        public Type[] ColumnTypes { get; private set; }
+        public Dictionary<string, DbConstantExpression> Constants = new Dictionary<string, DbConstantExpression>();
+
+        public string Generate(DbCommandTree tree)
+        {
+            var query = tree as DbQueryCommandTree;
+            if (query != null)
+            {
+                Rel rel = Relation(query.Query);
+                ColumnTypes = rel.Cols.Select(c => ((PrimitiveType)c.Type.EdmType).ClrEquivalentType).ToArray();
+                return rel.Sql;
+            }
+            var function = tree as DbFunctionCommandTree;
+            if (function != null)
+            {
+                EdmFunction f = function.EdmFunction;
+                return "SELECT * FROM " + Quote(f.Schema) + "." + Quote(f.StoreFunctionNameAttribute ?? f.Name) +
+                       "(" + string.Join(", ", f.Parameters.Select(p => "@" + p.Name)) + ")";
+            }
+            return Modification((DbModificationCommandTree)tree);
+        }
+
+        private static string Quote(string name)
+        {
+            return "\"" + name.ToLowerInvariant().Replace("\"", "\"\"") + "\"";
+        }
+
+        private static string Name(string name)
+        {
+            return "\"" + name + "\"";
+        }
+
+        private string Fresh(string prefix)
+        {
+            return prefix + (++_names);
+        }
+
+        private static string Table(EntitySetBase set)
+        {
+            return (set.Schema == null ? "" : Quote(set.Schema) + ".") + Quote(set.Table ?? set.Name);
+        }
+
+        private static string Join(string prefix, string name)
+        {
+            return prefix.Length == 0 ? name : (name.Length == 0 ? prefix : prefix + "." + name);
+        }
+
+        #region Modifications
+
+        private string Modification(DbModificationCommandTree tree)
+        {
+            var target = (DbScanExpression)tree.Target.Expression;
+            string alias = Fresh("t");
+            _scopes[tree.Target.VariableName] = new Scope
+            {
+                Alias = Name(alias),
+                Cols = target.Target.ElementType.Members.OfType<EdmProperty>().Select(p => new Col { Path = p.Name, Name = p.Name.ToLowerInvariant(), Type = p.TypeUsage }).ToList()
+            };
+            string table = Table(target.Target) + " AS " + Name(alias);
+            string sql;
+            DbExpression returning;
+
+            var insert = tree as DbInsertCommandTree;
+            var update = tree as DbUpdateCommandTree;
+            var delete = tree as DbDeleteCommandTree;
+            if (insert != null)
+            {
+                var sets = insert.SetClauses.Cast<DbSetClause>().ToList();
+                sql = "INSERT INTO " + table + (sets.Count == 0 ? " DEFAULT VALUES" :
+                      " (" + string.Join(", ", sets.Select(s => Quote(((DbPropertyExpression)s.Property).Property.Name))) + ") VALUES (" +
+                      string.Join(", ", sets.Select(s => Scalar(s.Value))) + ")");
+                returning = insert.Returning;
+            }
+            else if (update != null)
+            {
+                var sets = update.SetClauses.Cast<DbSetClause>().ToList();
+                if (sets.Count == 0)
+                    sets.Add(null);
+                sql = "UPDATE " + table + " SET " + string.Join(", ", sets.Select(s => s == null
+                          ? "xmin = xmin" : Quote(((DbPropertyExpression)s.Property).Property.Name) + " = " + Scalar(s.Value))) +
+                      " WHERE " + Scalar(update.Predicate);
+                returning = update.Returning;
+            }
+            else
+            {
+                sql = "DELETE FROM " + table + " WHERE " + Scalar(delete.Predicate);
+                returning = null;
+            }
+
+            if (returning != null)
+            {
+                var cols = new List<Tuple<string, string, TypeUsage>>();
+                Expand(returning, "", cols);
+                sql += " RETURNING " + string.Join(", ", cols.Select(c => c.Item2 + " AS " + Name(c.Item1)));
+                ColumnTypes = cols.Select(c => ((PrimitiveType)c.Item3.EdmType).ClrEquivalentType).ToArray();
+            }
+            return sql;
+        }
+
+        #endregion
+
+        #region Relations
+
+        private Scope Bind(DbExpressionBinding binding, out Rel rel, out Scope previous)
+        {
+            rel = Relation(binding.Expression);
+            _scopes.TryGetValue(binding.VariableName, out previous);
+            var scope = new Scope { Alias = Name(Fresh("t")), Cols = rel.Cols };
+            _scopes[binding.VariableName] = scope;
+            return scope;
+        }
+
+        private void Unbind(string variableName, Scope previous)
+        {
+            if (previous == null) _scopes.Remove(variableName);
+            else _scopes[variableName] = previous;
+        }
+
+        private static List<Col> Copy(IEnumerable<Col> cols)
+        {
+            return cols.Select(c => new Col { Path = c.Path, Name = c.Name, Type = c.Type }).ToList();
+        }
+
+        private Rel Select(List<Tuple<string, string, TypeUsage>> values, string from)
+        {
+            var cols = values.Select(v => new Col { Path = v.Item1, Name = Fresh("c"), Type = v.Item3 }).ToList();
+            return new Rel
+            {
+                Sql = "SELECT " + string.Join(", ", values.Select((v, i) => v.Item2 + " AS " + Name(cols[i].Name))) + from,
+                Cols = cols
+            };
+        }
+
+        private Rel Relation(DbExpression e)
+        {
+            Rel rel;
+            Scope previous;
+            switch (e.ExpressionKind)
+            {
+                case DbExpressionKind.Scan:
+                    {
+                        EntitySetBase set = ((DbScanExpression)e).Target;
+                        var values = set.ElementType.Members.OfType<EdmProperty>()
+                            .Select(p => Tuple.Create(p.Name, Quote(p.Name), p.TypeUsage)).ToList();
+                        return Select(values, " FROM " + Table(set));
+                    }
+                case DbExpressionKind.Filter:
+                    {
+                        var filter = (DbFilterExpression)e;
+                        Scope scope = Bind(filter.Input, out rel, out previous);
+                        string sql = "SELECT * FROM (" + rel.Sql + ") AS " + scope.Alias + " WHERE " + Scalar(filter.Predicate);
+                        Unbind(filter.Input.VariableName, previous);
+                        return new Rel { Sql = sql, Cols = Copy(rel.Cols) };
+                    }
+                case DbExpressionKind.Project:
+                    {
+                        var project = (DbProjectExpression)e;
+                        Scope scope = Bind(project.Input, out rel, out previous);
+                        var values = new List<Tuple<string, string, TypeUsage>>();
+                        Expand(project.Projection, "", values);
+                        Rel result = Select(values, " FROM (" + rel.Sql + ") AS " + scope.Alias);
+                        Unbind(project.Input.VariableName, previous);
+                        return result;
+                    }
+                case DbExpressionKind.Sort:
+                case DbExpressionKind.Skip:
+                    {
+                        var sort = e as DbSortExpression;
+                        var skip = e as DbSkipExpression;
+                        DbExpressionBinding input = sort != null ? sort.Input : skip.Input;
+                        Scope scope = Bind(input, out rel, out previous);
+                        string sql = "SELECT * FROM (" + rel.Sql + ") AS " + scope.Alias + " ORDER BY " +
+                                     string.Join(", ", (sort != null ? sort.SortOrder : skip.SortOrder).Select(k => Scalar(k.Expression) + (k.Ascending ? " ASC" : " DESC")));
+                        if (skip != null)
+                            sql += " OFFSET " + Scalar(skip.Count);
+                        Unbind(input.VariableName, previous);
+                        return new Rel { Sql = sql, Cols = Copy(rel.Cols) };
+                    }
+                case DbExpressionKind.Limit:
+                    {
+                        var limit = (DbLimitExpression)e;
+                        rel = Relation(limit.Argument);
+                        return new Rel { Sql = "SELECT * FROM (" + rel.Sql + ") AS " + Name(Fresh("t")) + " LIMIT " + Scalar(limit.Limit), Cols = Copy(rel.Cols) };
+                    }
+                case DbExpressionKind.Distinct:
+                    rel = Relation(((DbDistinctExpression)e).Argument);
+                    return new Rel { Sql = "SELECT DISTINCT * FROM (" + rel.Sql + ") AS " + Name(Fresh("t")), Cols = Copy(rel.Cols) };
+                case DbExpressionKind.InnerJoin:
+                case DbExpressionKind.LeftOuterJoin:
+                case DbExpressionKind.FullOuterJoin:
+                    {
+                        var join = (DbJoinExpression)e;
+                        Rel right;
+                        Scope previousRight;
+                        Scope left = Bind(join.Left, out rel, out previous);
+                        Scope rightScope = Bind(join.Right, out right, out previousRight);
+                        string kind = e.ExpressionKind == DbExpressionKind.InnerJoin ? " INNER JOIN " :
+                                      e.ExpressionKind == DbExpressionKind.LeftOuterJoin ? " LEFT JOIN " : " FULL JOIN ";
+                        Rel result = Combine(new[] { Tuple.Create(join.Left.VariableName, left), Tuple.Create(join.Right.VariableName, rightScope) },
+                            " FROM (" + rel.Sql + ") AS " + left.Alias + kind + "(" + right.Sql + ") AS " + rightScope.Alias + " ON " + Scalar(join.JoinCondition));
+                        Unbind(join.Right.VariableName, previousRight);
+                        Unbind(join.Left.VariableName, previous);
+                        return result;
+                    }
+                case DbExpressionKind.CrossJoin:
+                    {
+                        var cross = (DbCrossJoinExpression)e;
+                        var bound = new List<Tuple<string, Scope>>();
+                        var previousScopes = new List<Scope>();
+                        var from = new List<string>();
+                        foreach (DbExpressionBinding input in cross.Inputs)
+                        {
+                            Scope scope = Bind(input, out rel, out previous);
+                            previousScopes.Add(previous);
+                            bound.Add(Tuple.Create(input.VariableName, scope));
+                            from.Add("(" + rel.Sql + ") AS " + scope.Alias);
+                        }
+                        Rel result = Combine(bound, " FROM " + string.Join(" CROSS JOIN ", from));
+                        for (int i = bound.Count - 1; i >= 0; i--)
+                            Unbind(bound[i].Item1, previousScopes[i]);
+                        return result;
+                    }
+                case DbExpressionKind.CrossApply:
+                case DbExpressionKind.OuterApply:
+                    {
+                        var apply = (DbApplyExpression)e;
+                        Rel applied;
+                        Scope previousApply;
+                        Scope input = Bind(apply.Input, out rel, out previous);
+                        Scope applyScope = Bind(apply.Apply, out applied, out previousApply);
+                        string kind = e.ExpressionKind == DbExpressionKind.CrossApply ? " INNER JOIN LATERAL " : " LEFT JOIN LATERAL ";
+                        Rel result = Combine(new[] { Tuple.Create(apply.Input.VariableName, input), Tuple.Create(apply.Apply.VariableName, applyScope) },
+                            " FROM (" + rel.Sql + ") AS " + input.Alias + kind + "(" + applied.Sql + ") AS " + applyScope.Alias + " ON TRUE");
+                        Unbind(apply.Apply.VariableName, previousApply);
+                        Unbind(apply.Input.VariableName, previous);
+                        return result;
+                    }
+                case DbExpressionKind.UnionAll:
+                    {
+                        var union = (DbUnionAllExpression)e;
+                        Rel left = Relation(union.Left);
+                        Rel right = Relation(union.Right);
+                        var cols = left.Cols.Select(c => new Col { Path = c.Path, Name = Fresh("c"), Type = c.Type }).ToList();
+                        string sql = "SELECT " + string.Join(", ", left.Cols.Select((c, i) => Name(c.Name) + " AS " + Name(cols[i].Name))) +
+                                     " FROM (" + left.Sql + ") AS " + Name(Fresh("t")) + " UNION ALL SELECT " +
+                                     string.Join(", ", left.Cols.Select(c => Name(right.Cols.First(r => r.Path == c.Path).Name))) +
+                                     " FROM (" + right.Sql + ") AS " + Name(Fresh("t"));
+                        return new Rel { Sql = sql, Cols = cols };
+                    }
+                case DbExpressionKind.NewInstance:
+                    {
+                        // A literal collection, such as the single row that a projection of
+                        // constants starts from.
+                        var rows = ((DbNewInstanceExpression)e).Arguments.Select(a =>
+                        {
+                            var values = new List<Tuple<string, string, TypeUsage>>();
+                            Expand(a, "", values);
+                            return values;
+                        }).ToList();
+                        Rel first = Select(rows[0], "");
+                        first.Sql = string.Join(" UNION ALL ", new[] { first.Sql }.Concat(rows.Skip(1).Select(r => "SELECT " + string.Join(", ", r.Select(v => v.Item2)))));
+                        return first;
+                    }
+                default:
+                    throw new NotSupportedException("Expression kind " + e.ExpressionKind + " is not supported.");
+            }
+        }
+
+        private Rel Combine(IEnumerable<Tuple<string, Scope>> inputs, string from)
+        {
+            var values = inputs.SelectMany(input => input.Item2.Cols.Select(c =>
+                Tuple.Create(Join(input.Item1, c.Path), input.Item2.Alias + "." + Name(c.Name), c.Type))).ToList();
+            return Select(values, from);
+        }
+
+        #endregion
+
+        #region Scalars
+
+        /// <summary>Adds a column for each primitive value that e holds, named by its path.</summary>
+        private void Expand(DbExpression e, string prefix, List<Tuple<string, string, TypeUsage>> values)
+        {
+            if (e.ResultType.EdmType is PrimitiveType)
+            {
+                values.Add(Tuple.Create(prefix, Scalar(e), e.ResultType));
+                return;
+            }
+            var instance = e as DbNewInstanceExpression;
+            if (instance != null)
+            {
+                var members = ((StructuralType)e.ResultType.EdmType).Members.Where(m => m is EdmProperty).ToList();
+                for (int i = 0; i < instance.Arguments.Count; i++)
+                    Expand(instance.Arguments[i], Join(prefix, members[i].Name), values);
+                return;
+            }
+            string path;
+            Scope scope = Resolve(e, out path);
+            foreach (Col col in scope.Cols.Where(c => path.Length == 0 || c.Path == path || c.Path.StartsWith(path + ".")))
+                values.Add(Tuple.Create(Join(prefix, col.Path.Substring(path.Length).TrimStart('.')), scope.Alias + "." + Name(col.Name), col.Type));
+        }
+
+        private Scope Resolve(DbExpression e, out string path)
+        {
+            path = "";
+            while (e.ExpressionKind == DbExpressionKind.Property)
+            {
+                var property = (DbPropertyExpression)e;
+                path = Join(property.Property.Name, path);
+                e = property.Instance;
+            }
+            if (e.ExpressionKind != DbExpressionKind.VariableReference)
+                throw new NotSupportedException("A property of " + e.ExpressionKind + " is not supported.");
+            return _scopes[((DbVariableReferenceExpression)e).VariableName];
+        }
+
+        private string Scalar(DbExpression e)
+        {
+            switch (e.ExpressionKind)
+            {
+                case DbExpressionKind.Constant:
+                    {
+                        string name = "p__c" + Constants.Count;
+                        Constants[name] = (DbConstantExpression)e;
+                        return "@" + name;
+                    }
+                case DbExpressionKind.Null:
+                    return "CAST(NULL AS " + NpgsqlProviderManifest.SqlTypeOf(((PrimitiveType)e.ResultType.EdmType).PrimitiveTypeKind) + ")";
+                case DbExpressionKind.ParameterReference:
+                    return "@" + ((DbParameterReferenceExpression)e).ParameterName;
+                case DbExpressionKind.Property:
+                case DbExpressionKind.VariableReference:
+                    {
+                        string path;
+                        Scope scope = Resolve(e, out path);
+                        return scope.Alias + "." + Name(scope.Cols.First(c => c.Path == path).Name);
+                    }
+                case DbExpressionKind.Equals: return Binary(e, " = ");
+                case DbExpressionKind.NotEquals: return Binary(e, " <> ");
+                case DbExpressionKind.LessThan: return Binary(e, " < ");
+                case DbExpressionKind.LessThanOrEquals: return Binary(e, " <= ");
+                case DbExpressionKind.GreaterThan: return Binary(e, " > ");
+                case DbExpressionKind.GreaterThanOrEquals: return Binary(e, " >= ");
+                case DbExpressionKind.And: return Binary(e, " AND ");
+                case DbExpressionKind.Or: return Binary(e, " OR ");
+                case DbExpressionKind.Plus: return Binary(e, " + ");
+                case DbExpressionKind.Minus: return Binary(e, " - ");
+                case DbExpressionKind.Multiply: return Binary(e, " * ");
+                case DbExpressionKind.Divide: return Binary(e, " / ");
+                case DbExpressionKind.Modulo: return Binary(e, " % ");
+                case DbExpressionKind.UnaryMinus: return "(-" + Scalar(((DbUnaryExpression)e).Argument) + ")";
+                case DbExpressionKind.Not: return "(NOT " + Scalar(((DbNotExpression)e).Argument) + ")";
+                case DbExpressionKind.IsNull: return "(" + Scalar(((DbIsNullExpression)e).Argument) + " IS NULL)";
+                case DbExpressionKind.Like:
+                    {
+                        var like = (DbLikeExpression)e;
+                        return "(" + Scalar(like.Argument) + " LIKE " + Scalar(like.Pattern) +
+                               (like.Escape.ExpressionKind == DbExpressionKind.Null ? "" : " ESCAPE " + Scalar(like.Escape)) + ")";
+                    }
+                case DbExpressionKind.Case:
+                    {
+                        var c = (DbCaseExpression)e;
+                        return "CASE" + string.Concat(c.When.Select((w, i) => " WHEN " + Scalar(w) + " THEN " + Scalar(c.Then[i]))) +
+                               " ELSE " + Scalar(c.Else) + " END";
+                    }
+                case DbExpressionKind.Cast:
+                    return "CAST(" + Scalar(((DbCastExpression)e).Argument) + " AS " +
+                           NpgsqlProviderManifest.SqlTypeOf(((PrimitiveType)e.ResultType.EdmType).PrimitiveTypeKind) + ")";
+                case DbExpressionKind.In:
+                    {
+                        var @in = (DbInExpression)e;
+                        return "(" + Scalar(@in.Item) + " IN (" + string.Join(", ", @in.List.Select(Scalar)) + "))";
+                    }
+                case DbExpressionKind.IsEmpty:
+                    return "(NOT EXISTS (" + Relation(((DbIsEmptyExpression)e).Argument).Sql + "))";
+                case DbExpressionKind.Element:
+                    {
+                        Rel rel = Relation(((DbElementExpression)e).Argument);
+                        return "(SELECT " + Name(rel.Cols[0].Name) + " FROM (" + rel.Sql + ") AS " + Name(Fresh("t")) + " LIMIT 1)";
+                    }
+                case DbExpressionKind.Function:
+                    return Function((DbFunctionExpression)e);
+                default:
+                    throw new NotSupportedException("Expression kind " + e.ExpressionKind + " is not supported.");
+            }
+        }
+
+        private string Binary(DbExpression e, string op)
+        {
+            var binary = (DbBinaryExpression)e;
+            return "(" + Scalar(binary.Left) + op + Scalar(binary.Right) + ")";
+        }
+
+        private static readonly Dictionary<string, string> SameName = new Dictionary<string, string>
+        {
+            { "ToLower", "lower" }, { "ToUpper", "upper" }, { "Trim", "btrim" }, { "LTrim", "ltrim" }, { "RTrim", "rtrim" },
+            { "Length", "char_length" }, { "Substring", "substr" }, { "Replace", "replace" }, { "Left", "left" }, { "Right", "right" },
+            { "Abs", "abs" }, { "Ceiling", "ceiling" }, { "Floor", "floor" }, { "Round", "round" }, { "Reverse", "reverse" }
+        };
+
+        private string Function(DbFunctionExpression e)
+        {
+            List<string> args = e.Arguments.Select(Scalar).ToList();
+            EdmFunction f = e.Function;
+            if (f.NamespaceName != "Edm")
+                return (f.BuiltInAttribute ? "" : Quote(f.Schema) + ".") + Quote(f.StoreFunctionNameAttribute ?? f.Name) + "(" + string.Join(", ", args) + ")";
+
+            string name;
+            if (SameName.TryGetValue(f.Name, out name))
+                return name + "(" + string.Join(", ", args) + ")";
+            switch (f.Name)
+            {
+                case "Concat": return "(" + args[0] + " || " + args[1] + ")";
+                case "Contains": return "(strpos(" + args[0] + ", " + args[1] + ") > 0)";
+                case "StartsWith": return "(strpos(" + args[0] + ", " + args[1] + ") = 1)";
+                case "EndsWith": return "(right(" + args[0] + ", char_length(" + args[1] + ")) = " + args[1] + ")";
+                case "IndexOf": return "strpos(" + args[1] + ", " + args[0] + ")";
+                case "Year":
+                case "Month":
+                case "Day":
+                case "Hour":
+                case "Minute":
+                    return "CAST(date_part('" + f.Name.ToLowerInvariant() + "', " + args[0] + ") AS int4)";
+                case "Second": return "CAST(floor(date_part('second', " + args[0] + ")) AS int4)";
+                case "CurrentDateTime": return "LOCALTIMESTAMP";
+                case "TruncateTime": return "date_trunc('day', " + args[0] + ")";
+                case "AddDays": return "(" + args[0] + " + " + args[1] + " * interval '1 day')";
+                default: throw new NotSupportedException("Function " + f.FullName + " is not supported.");
+            }
+        }
+
+        #endregion
+    }
+}
