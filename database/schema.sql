@@ -100,3 +100,218 @@ BEGIN
   WHERE c.CommentID = Pr_CommentDelete.CommentID AND NOT c.IsCancelled;
   RETURN FOUND;
 END $$;
+
+-- Correspondence
+CREATE TABLE Crm.MessageTypes (MessageTypeID int2 PRIMARY KEY, Description text NOT NULL);
+INSERT INTO Crm.MessageTypes VALUES (1, 'Email'), (2, 'Sms');
+CREATE TABLE Crm.MessageTemplates (
+  MessageTemplateID serial PRIMARY KEY, Description text, Subject text, Message text, RecipientSqlScript text,
+  DatasetSqlScript text, IsSystemTemplate bool NOT NULL DEFAULT false, IsCancelled bool NOT NULL DEFAULT false);
+CREATE TABLE Crm.Messages (
+  MessageID bigserial PRIMARY KEY, MessageTypeID int2 NOT NULL REFERENCES Crm.MessageTypes, EntityID int4, ItemID int8,
+  Sender text, Recipients text, CC text, BCC text, Subject text, Message text, IsHtml bool NOT NULL DEFAULT false,
+  SentDate timestamp, Retries int4 NOT NULL DEFAULT 0, IsCancelled bool NOT NULL DEFAULT false,
+  CreatedByID int8 NOT NULL REFERENCES Security.Users, CreatedDate timestamp NOT NULL DEFAULT getdate(),
+  UpdatedByID int8 NOT NULL REFERENCES Security.Users, UpdatedDate timestamp NOT NULL DEFAULT getdate());
+CREATE TABLE Crm.MessageAttachments (
+  MessageAttachmentID bigserial PRIMARY KEY, MessageID int8 NOT NULL REFERENCES Crm.Messages, ContentBLOB bytea,
+  MimeType text, Size int8, Name text, Ext text,
+  CreatedByID int8 NOT NULL REFERENCES Security.Users, CreatedDate timestamp NOT NULL DEFAULT getdate());
+
+-- The new message's ID (sent from the user's address), or -1 when the user is not known.
+CREATE FUNCTION Crm.Pr_MessageCreate(EntityID int4, ItemID int8, MessageTypeID int2, Recipients text, CC text, BCC text,
+    Subject text, Message text, IsHtml bool, MessageByUserName text) RETURNS int8 LANGUAGE plpgsql AS $$
+DECLARE vUserID int8 := Security.Fn_GetUserID(MessageByUserName); vID int8;
+BEGIN
+  IF vUserID IS NULL THEN RETURN -1; END IF;
+  INSERT INTO Crm.Messages (MessageTypeID, EntityID, ItemID, Sender, Recipients, CC, BCC, Subject, Message, IsHtml, CreatedByID, UpdatedByID)
+  SELECT $3, $1, $2, u.Email, $4, $5, $6, $7, $8, $9, vUserID, vUserID FROM Security.Users u WHERE u.UserID = vUserID RETURNING Messages.MessageID INTO vID;
+  RETURN vID;
+END $$;
+
+CREATE FUNCTION Crm.Pr_MessageUpdate(MessageID int8, Recipients text, CC text, BCC text, Subject text, Message text,
+    MessageByUserName text) RETURNS bool LANGUAGE plpgsql AS $$
+DECLARE vUserID int8 := Security.Fn_GetUserID(MessageByUserName);
+BEGIN
+  IF vUserID IS NULL THEN RETURN false; END IF;
+  UPDATE Crm.Messages m SET Recipients = $2, CC = $3, BCC = $4, Subject = $5, Message = $6, UpdatedByID = vUserID, UpdatedDate = getdate()
+  WHERE m.MessageID = $1 AND NOT m.IsCancelled;
+  RETURN FOUND;
+END $$;
+
+CREATE FUNCTION Crm.Pr_MessageDelete(MessageID int8, MessageByUserName text) RETURNS bool LANGUAGE plpgsql AS $$
+DECLARE vUserID int8 := Security.Fn_GetUserID(MessageByUserName);
+BEGIN
+  IF vUserID IS NULL THEN RETURN false; END IF;
+  UPDATE Crm.Messages m SET IsCancelled = true, UpdatedByID = vUserID, UpdatedDate = getdate()
+  WHERE m.MessageID = $1 AND NOT m.IsCancelled;
+  RETURN FOUND;
+END $$;
+
+CREATE FUNCTION Crm.Pr_MessageCreateAttachment(MessageID int8, CreatedByID int8, ContentBLOB bytea, MimeType text,
+    Size int8, Name text, Ext text) RETURNS void LANGUAGE sql AS
+  'INSERT INTO Crm.MessageAttachments (MessageID, CreatedByID, ContentBLOB, MimeType, Size, Name, Ext) VALUES ($1, $2, $3, $4, $5, $6, $7)';
+
+-- Notifications
+CREATE TABLE Crm.NotificationCategories (
+  NotificationCategoryID int2 PRIMARY KEY, Description text, CssClass text, IsCancelled bool NOT NULL DEFAULT false);
+INSERT INTO Crm.NotificationCategories VALUES (1, 'Information', 'info', false), (2, 'Warning', 'warning', false), (3, 'Error', 'error', false);
+CREATE TABLE Crm.Notifications (
+  NotificationID bigserial PRIMARY KEY, NotificationCategoryID int2 NOT NULL REFERENCES Crm.NotificationCategories,
+  UserID int8 NOT NULL REFERENCES Security.Users, EntityID int4, ItemID int8, Notification text,
+  CreatedByID int8 NOT NULL REFERENCES Security.Users, CreatedDate timestamp NOT NULL DEFAULT getdate(),
+  ReadByID int8 REFERENCES Security.Users, ReadDate timestamp);
+CREATE VIEW Crm.Vw_Notifications AS
+  SELECT n.NotificationID, n.NotificationCategoryID, n.UserID, n.EntityID, n.ItemID, n.Notification, n.CreatedDate,
+         n.CreatedByID, n.ReadByID, n.ReadDate, c.Description AS NotificationCategory, c.CssClass
+  FROM Crm.Notifications n JOIN Crm.NotificationCategories c ON c.NotificationCategoryID = n.NotificationCategoryID;
+
+-- The new notification's ID, or -1 when the creating user is not known.
+CREATE FUNCTION Crm.Pr_NotificationCreate(UserID int8, EntityID int4, ItemID int8, NotificationCategoryID int2,
+    Notification text, NotificationCreatedByUserName text) RETURNS int8 LANGUAGE plpgsql AS $$
+DECLARE vUserID int8 := Security.Fn_GetUserID(NotificationCreatedByUserName); vID int8;
+BEGIN
+  IF vUserID IS NULL THEN RETURN -1; END IF;
+  INSERT INTO Crm.Notifications (UserID, EntityID, ItemID, NotificationCategoryID, Notification, CreatedByID)
+  VALUES ($1, $2, $3, $4, $5, vUserID) RETURNING Notifications.NotificationID INTO vID;
+  RETURN vID;
+END $$;
+
+-- The notification's ID once marked read, or null when it or the user is not known.
+CREATE FUNCTION Crm.Pr_NotificationMarkAsRead(NotificationID int8, NotificationReadByUserName text)
+RETURNS int8 LANGUAGE sql AS $$
+  UPDATE Crm.Notifications n SET ReadByID = Security.Fn_GetUserID($2), ReadDate = getdate()
+  WHERE n.NotificationID = $1 AND Security.Fn_GetUserID($2) IS NOT NULL RETURNING n.NotificationID
+$$;
+
+-- A null filter matches every row; UnreadOnly leaves out the read ones.
+CREATE FUNCTION Crm.Pr_NotificationSearch(UserID int8, EntityID int4, ItemID int8, UnreadOnly bool)
+RETURNS SETOF Crm.Vw_Notifications LANGUAGE sql STABLE AS $$
+  SELECT * FROM Crm.Vw_Notifications n
+  WHERE ($1 IS NULL OR n.UserID = $1) AND ($2 IS NULL OR n.EntityID = $2) AND ($3 IS NULL OR n.ItemID = $3)
+    AND (NOT coalesce($4, false) OR n.ReadDate IS NULL)
+  ORDER BY n.CreatedDate DESC, n.NotificationID DESC
+$$;
+
+-- Performance
+CREATE TABLE Security.UserRoles (UserRoleID int2 PRIMARY KEY, Description text NOT NULL);
+INSERT INTO Security.UserRoles VALUES (1, 'Administrators'), (2, 'Agents'), (3, 'Supervisors');
+CREATE TABLE Security.UserRoleMembers (
+  UserID int8 NOT NULL REFERENCES Security.Users, UserRoleID int2 NOT NULL REFERENCES Security.UserRoles,
+  PRIMARY KEY (UserID, UserRoleID));
+CREATE TABLE System.PerformanceMeasures (PerformanceMeasureID int8 PRIMARY KEY, Description text NOT NULL);
+INSERT INTO System.PerformanceMeasures VALUES (1, 'Documents Uploaded'), (2, 'Queries Resolved'), (3, 'Messages Sent');
+CREATE TABLE System.PerformanceHistory (
+  PerformanceHistoryID bigserial PRIMARY KEY, PerformanceMeasureID int8 NOT NULL REFERENCES System.PerformanceMeasures,
+  UserID int8 NOT NULL REFERENCES Security.Users, EntityID int4, ItemID int8,
+  CreatedByID int8 NOT NULL REFERENCES Security.Users, CreatedDate timestamp NOT NULL DEFAULT getdate());
+
+CREATE FUNCTION System.Pr_PerformanceHistoryCreate(PerformanceMeasureID int8, UserID int8, EntityID int4, ItemID int8,
+    CreatedByID int8) RETURNS void LANGUAGE sql AS
+  'INSERT INTO System.PerformanceHistory (PerformanceMeasureID, UserID, EntityID, ItemID, CreatedByID) VALUES ($1, $2, $3, $4, $5)';
+
+-- Counts per user and measure within the dates (inclusive, by day), and per Year, Month or Day
+-- as GroupBy names them; a user or role below 1 means all.
+CREATE FUNCTION System.Pr_PerformanceStatisticsGet(UserID int8, RoleID int8, GroupBy text, DateFrom timestamp, DateTo timestamp)
+RETURNS TABLE (KnownAs text, Year int4, Month int4, Day int4, Measure text, Total int8) LANGUAGE sql STABLE AS $$
+  SELECT u.KnownAs,
+         CASE WHEN lower($3) IN ('year', 'month', 'day') THEN CAST(date_part('year', h.CreatedDate) AS int4) END,
+         CASE WHEN lower($3) IN ('month', 'day') THEN CAST(date_part('month', h.CreatedDate) AS int4) END,
+         CASE WHEN lower($3) = 'day' THEN CAST(date_part('day', h.CreatedDate) AS int4) END,
+         m.Description, count(*)
+  FROM System.PerformanceHistory h JOIN Security.Users u ON u.UserID = h.UserID
+  JOIN System.PerformanceMeasures m ON m.PerformanceMeasureID = h.PerformanceMeasureID
+  WHERE CAST(h.CreatedDate AS date) BETWEEN CAST($4 AS date) AND CAST($5 AS date)
+    AND (coalesce($1, 0) < 1 OR h.UserID = $1)
+    AND (coalesce($2, 0) < 1 OR h.UserID IN (SELECT r.UserID FROM Security.UserRoleMembers r WHERE r.UserRoleID = $2))
+  GROUP BY 1, 2, 3, 4, 5 ORDER BY 1, 2, 3, 4, 5
+$$;
+
+-- Queries
+CREATE TABLE Crm.QueryTypes (
+  QueryTypeID int2 PRIMARY KEY, Description text NOT NULL, DefaultAssignedToUserRoleID int2 NOT NULL,
+  DefaultEscalatedToUserRoleID int2 NOT NULL, MessageTemplateID int4 NOT NULL DEFAULT 0, CustomPostScript text,
+  IsCancelled bool NOT NULL DEFAULT false);
+INSERT INTO Crm.QueryTypes VALUES (1, 'General', 2, 3, 0, NULL, false), (2, 'Complaint', 2, 3, 0, NULL, false), (3, 'Retired', 2, 3, 0, NULL, true);
+CREATE TABLE Crm.QueryStatus (QueryStatusID int2 PRIMARY KEY, Description text NOT NULL, IsCancelled bool NOT NULL DEFAULT false);
+INSERT INTO Crm.QueryStatus VALUES (1, 'In Progress', false), (2, 'Resolved', false), (3, 'Cancelled', false), (4, 'Completed', false);
+CREATE TABLE Crm.QuerySources (QuerySourceID int2 PRIMARY KEY, Description text NOT NULL, IsCancelled bool NOT NULL DEFAULT false);
+INSERT INTO Crm.QuerySources VALUES (1, 'Email', false), (2, 'Phone', false), (3, 'Fax', true);
+CREATE TABLE Crm.Queries (
+  QueryID bigserial PRIMARY KEY, QueryReference text, QueryTypeID int2 NOT NULL REFERENCES Crm.QueryTypes,
+  QueryStatusID int2 NOT NULL REFERENCES Crm.QueryStatus, QuerySourceID int2 NOT NULL REFERENCES Crm.QuerySources,
+  EntityID int2 NOT NULL, ItemID int8 NOT NULL, AssignedToUserRoleID int2 NOT NULL, AssignedToUserID int8 REFERENCES Security.Users,
+  AssignedToUserDate timestamp, CompletedByID int8 REFERENCES Security.Users, CompletedDate timestamp, Description text,
+  ResponseEmailAddresses text, ResponseContactNumbers text, LatestComment text,
+  CreatedByID int8 NOT NULL REFERENCES Security.Users, CreatedDate timestamp NOT NULL DEFAULT getdate(),
+  UpdatedByID int8 NOT NULL REFERENCES Security.Users, UpdatedDate timestamp NOT NULL DEFAULT getdate());
+CREATE VIEW Crm.Vw_Queries AS
+  SELECT q.QueryID, q.QueryReference, q.QueryTypeID, t.Description AS QueryType, q.QueryStatusID, s.Description AS QueryStatus,
+         q.QuerySourceID, o.Description AS QuerySource, q.EntityID, q.ItemID, q.AssignedToUserRoleID, q.AssignedToUserID,
+         q.AssignedToUserDate, q.CompletedByID, q.CompletedDate, q.Description, q.ResponseEmailAddresses,
+         q.ResponseContactNumbers, q.LatestComment, q.CreatedByID, q.CreatedDate
+  FROM Crm.Queries q JOIN Crm.QueryTypes t ON t.QueryTypeID = q.QueryTypeID
+  JOIN Crm.QueryStatus s ON s.QueryStatusID = q.QueryStatusID JOIN Crm.QuerySources o ON o.QuerySourceID = q.QuerySourceID;
+
+-- The new query's ID (In Progress, with a reference made from it), or -1 when the user is not known.
+CREATE FUNCTION Crm.Pr_QueryCreate(QueryTypeID int2, QuerySourceID int2, EntityID int4, ItemID int8, AssignedToUserRoleID int2,
+    AssignedToUserID int8, AssignedToUserDate timestamp, Description text, ResponseEmailAddresses text,
+    ResponseContactNumbers text, QueryByUserName text) RETURNS int8 LANGUAGE plpgsql AS $$
+DECLARE vUserID int8 := Security.Fn_GetUserID(QueryByUserName); vID int8;
+BEGIN
+  IF vUserID IS NULL THEN RETURN -1; END IF;
+  INSERT INTO Crm.Queries (QueryTypeID, QueryStatusID, QuerySourceID, EntityID, ItemID, AssignedToUserRoleID, AssignedToUserID,
+      AssignedToUserDate, Description, ResponseEmailAddresses, ResponseContactNumbers, CreatedByID, UpdatedByID)
+  VALUES ($1, 1, $2, $3, $4, $5, $6, $7, $8, $9, $10, vUserID, vUserID) RETURNING Queries.QueryID INTO vID;
+  UPDATE Crm.Queries q SET QueryReference = 'Q' || lpad(CAST(vID AS text), 7, '0') WHERE q.QueryID = vID;
+  RETURN vID;
+END $$;
+
+CREATE FUNCTION Crm.Pr_QueryUpdate(QueryID int8, QueryTypeID int2, QuerySourceID int2, AssignedToUserRoleID int2,
+    AssignedToUserID int8, AssignedToUserDate timestamp, Description text, ResponseEmailAddresses text,
+    ResponseContactNumbers text, QueryByUserName text) RETURNS bool LANGUAGE plpgsql AS $$
+DECLARE vUserID int8 := Security.Fn_GetUserID(QueryByUserName);
+BEGIN
+  IF vUserID IS NULL THEN RETURN false; END IF;
+  UPDATE Crm.Queries q SET QueryTypeID = $2, QuerySourceID = $3, AssignedToUserRoleID = coalesce($4, q.AssignedToUserRoleID),
+      AssignedToUserID = $5, AssignedToUserDate = $6, Description = $7, ResponseEmailAddresses = $8,
+      ResponseContactNumbers = $9, UpdatedByID = vUserID, UpdatedDate = getdate()
+  WHERE q.QueryID = $1;
+  RETURN FOUND;
+END $$;
+
+-- Resolved and Completed record who completed the query and when.
+CREATE FUNCTION Crm.Pr_QueryUpdateStatus(QueryID int8, QueryStatusID int2, QueryByUserName text) RETURNS bool LANGUAGE plpgsql AS $$
+DECLARE vUserID int8 := Security.Fn_GetUserID(QueryByUserName);
+BEGIN
+  IF vUserID IS NULL THEN RETURN false; END IF;
+  UPDATE Crm.Queries q SET QueryStatusID = $2, UpdatedByID = vUserID, UpdatedDate = getdate(),
+      CompletedByID = CASE WHEN $2 IN (2, 4) THEN vUserID END, CompletedDate = CASE WHEN $2 IN (2, 4) THEN getdate() END
+  WHERE q.QueryID = $1;
+  RETURN FOUND;
+END $$;
+
+-- Cancels the query (status 3).
+CREATE FUNCTION Crm.Pr_QueryDelete(QueryID int8, QueryByUserName text) RETURNS bool LANGUAGE sql AS $$
+  SELECT Crm.Pr_QueryUpdateStatus($1, CAST(3 AS int2), $2)
+$$;
+
+-- The status, role and user filters come as text: null or empty means no filter.
+CREATE FUNCTION Crm.Pr_QuerySearch(EntityID int8, ItemID int8, QueryStatusID text, AssignedToUserRoleID text, AssignedToUserID text)
+RETURNS SETOF Crm.Vw_Queries LANGUAGE sql STABLE AS $$
+  SELECT * FROM Crm.Vw_Queries q
+  WHERE q.EntityID = $1 AND q.ItemID = $2
+    AND (coalesce($3, '') = '' OR q.QueryStatusID = CAST($3 AS int2))
+    AND (coalesce($4, '') = '' OR q.AssignedToUserRoleID = CAST($4 AS int2))
+    AND (coalesce($5, '') = '' OR q.AssignedToUserID = CAST($5 AS int8))
+  ORDER BY q.CreatedDate, q.QueryID
+$$;
+
+-- Security
+CREATE VIEW Security.Vw_Users AS
+  SELECT UserID, UserStatusID, LastName, FirstName, FullName, KnownAs, Email FROM Security.Users;
+CREATE FUNCTION Security.Pr_GetUserFingerprintTemplates()
+RETURNS TABLE (UserID int8, KnownAs text, Email text, FingerPrintTemplate bytea) LANGUAGE sql STABLE AS $$
+  SELECT u.UserID, u.KnownAs, u.Email, u.FingerprintTemplate FROM Security.Users u
+  WHERE u.FingerprintTemplate IS NOT NULL AND u.UserStatusID = 1 ORDER BY u.UserID
+$$;

@@ -10,7 +10,7 @@ namespace Lannera.Afx.Tests
         public void WriteEntryThenGetAuditsFiltersAndOrders()
         {
             string userName;
-            long userID = Db.NewUser(out userName, "Auditor");
+            long userID = Db.NewUser(out userName, "Auditor ");
             long itemID = Db.NewItem();
             var audits = new AuditsDatabase();
 
@@ -20,7 +20,7 @@ namespace Lannera.Afx.Tests
 
             var all = audits.GetAudits(4, itemID, null, -1, "asc").ToList();
             Assert.Equal(new[] { "one", "two", "three" }, all.Select(a => a.Description));
-            Assert.All(all, a => Assert.Equal("Auditor", a.AuditUser));
+            Assert.All(all, a => Assert.Equal("Auditor " + userName, a.AuditUser));
             Assert.Equal(new[] { "three", "two", "one" }, audits.GetAudits(4, itemID, -1, null, "DESC").Select(a => a.Description));
             Assert.Equal(new[] { "one", "two", "three" }, audits.GetAudits(4, itemID, null, null, "sideways").Select(a => a.Description));
             Assert.Equal(new[] { "one", "two" }, audits.GetAudits(4, itemID, 1, null, "asc").Select(a => a.Description));

@@ -50,12 +50,12 @@ namespace Lannera.Afx.Tests
             }
         }
 
-        /// <summary>Adds a user signed in under a new name and gives its ID and name.</summary>
-        public static long NewUser(out string userName, string knownAs = null)
+        /// <summary>Adds a user signed in under a new name (known as the prefix and that name) and gives its ID and name.</summary>
+        public static long NewUser(out string userName, string knownAsPrefix = "")
         {
             userName = "user" + Guid.NewGuid().ToString("N").Substring(0, 8);
             return (long)Scalar("INSERT INTO Security.Users (KnownAs, FullName, NTAccount, Email) VALUES (@p0, @p0, @p1, @p1 || '@example.com') RETURNING UserID",
-                knownAs ?? userName, userName);
+                knownAsPrefix + userName, userName);
         }
 
         private static int _items = Environment.TickCount & 0xFFFFF;
