@@ -10,9 +10,9 @@ namespace Lannera.Afx.Tests
         [Fact]
         public void StatisticsGroupByUserMeasureAndPeriod()
         {
-            string name;
-            long agent = Db.NewUser(out name, "Agent ");
-            long supervisor = Db.NewUser(out name, "Supervisor ");
+            string agentName, supervisorName;
+            long agent = Db.NewUser(out agentName, "Agent ");
+            long supervisor = Db.NewUser(out supervisorName, "Supervisor ");
             Db.Scalar("INSERT INTO Security.UserRoleMembers VALUES (@p0, 3)", supervisor);
             var performance = new PerformanceDatabase();
             performance.Context.Pr_PerformanceHistoryCreate(1, agent, 8, 1, agent);
@@ -29,7 +29,8 @@ namespace Lannera.Afx.Tests
             Assert.Equal(today.Day, byDay[0].Day);
             Assert.Equal(today.Year, byYear.Year);
             Assert.Null(byYear.Month);
-            Assert.Equal(supervisor, Db.Scalar("SELECT UserID FROM Security.Users WHERE KnownAs = @p0", byRole.Single().KnownAs));
+            Assert.Equal(1, byRole.Single(r => r.KnownAs == "Supervisor " + supervisorName).Total);
+            Assert.DoesNotContain(byRole, r => r.KnownAs == "Agent " + agentName);
             Assert.Empty(performance.GetPerformanceStatistics(agent, 0, "Day", today.AddDays(1), today.AddDays(2)));
         }
     }
