@@ -315,3 +315,103 @@ RETURNS TABLE (UserID int8, KnownAs text, Email text, FingerPrintTemplate bytea)
   SELECT u.UserID, u.KnownAs, u.Email, u.FingerprintTemplate FROM Security.Users u
   WHERE u.FingerprintTemplate IS NOT NULL AND u.UserStatusID = 1 ORDER BY u.UserID
 $$;
+
+-- Admin: the system log, written by triggers on the tables below
+CREATE TABLE Audit.SystemLog (
+  SystemLogID bigserial PRIMARY KEY, TableName text NOT NULL, TableKey int8 NOT NULL, TableOperation text NOT NULL,
+  CreatedByID int8 NOT NULL REFERENCES Security.Users, CreatedDate timestamp NOT NULL DEFAULT getdate());
+-- Records the table, the row's key (the column named by the trigger's argument), the operation and
+-- the user who last changed the row.
+CREATE FUNCTION Audit.Tr_SystemLog() RETURNS trigger LANGUAGE plpgsql AS $$
+DECLARE vRow jsonb := CASE WHEN TG_OP = 'DELETE' THEN to_jsonb(OLD) ELSE to_jsonb(NEW) END;
+BEGIN
+  INSERT INTO Audit.SystemLog (TableName, TableKey, TableOperation, CreatedByID)
+  VALUES (TG_TABLE_SCHEMA || '.' || TG_TABLE_NAME, CAST(vRow ->> TG_ARGV[0] AS int8), TG_OP, CAST(vRow ->> 'updatedbyid' AS int8));
+  RETURN NULL;
+END $$;
+CREATE TRIGGER Tr_SystemLog AFTER INSERT OR UPDATE OR DELETE ON Crm.Comments FOR EACH ROW EXECUTE FUNCTION Audit.Tr_SystemLog('commentid');
+CREATE TRIGGER Tr_SystemLog AFTER INSERT OR UPDATE OR DELETE ON Crm.Messages FOR EACH ROW EXECUTE FUNCTION Audit.Tr_SystemLog('messageid');
+CREATE TRIGGER Tr_SystemLog AFTER INSERT OR UPDATE OR DELETE ON Crm.Queries FOR EACH ROW EXECUTE FUNCTION Audit.Tr_SystemLog('queryid');
+
+-- IDs below 1 and null flags or dates leave that filter open.
+CREATE FUNCTION Audit.Pr_AuditHistorySearch(SourceID int2, ActionID int2, EntityID int4, ItemID int8, IsCritical bool,
+    IsException bool, CreatedByID int8, StartDate timestamp, EndDate timestamp)
+RETURNS TABLE (HistoryID int8, SourceID int2, Source text, ActionID int2, Action text, Description text, IsCritical bool,
+    IsException bool, EntityID int4, ItemID int8, CreatedByID int8, AuditUser text, AuditDate timestamp) LANGUAGE sql STABLE AS $$
+  SELECT a.HistoryID, a.SourceID, a.Source, a.ActionID, a.Action, a.Description, a.IsCritical, a.IsException, a.EntityID,
+         a.ItemID, a.CreatedByID, a.AuditUser, a.AuditDate
+  FROM Audit.Vw_Audits a
+  WHERE (coalesce($1, 0) < 1 OR a.SourceID = $1) AND (coalesce($2, 0) < 1 OR a.ActionID = $2)
+    AND (coalesce($3, 0) < 1 OR a.EntityID = $3) AND (coalesce($4, 0) < 1 OR a.ItemID = $4)
+    AND ($5 IS NULL OR a.IsCritical = $5) AND ($6 IS NULL OR a.IsException = $6)
+    AND (coalesce($7, 0) < 1 OR a.CreatedByID = $7)
+    AND ($8 IS NULL OR a.AuditDate >= $8) AND ($9 IS NULL OR a.AuditDate <= $9)
+  ORDER BY a.AuditDate, a.HistoryID
+$$;
+
+-- Each null filter is open; table name and operation compare without case.
+CREATE FUNCTION Audit.Pr_AuditSystemLogSearch(TableName text, TableKey int8, TableOperation text, CreatedByID int8,
+    StartDate timestamp, EndDate timestamp)
+RETURNS TABLE (SystemLogID int8, TableName text, TableKey int8, TableOperation text, CreatedByID int8, CreatedBy text,
+    CreatedDate timestamp) LANGUAGE sql STABLE AS $$
+  SELECT l.SystemLogID, l.TableName, l.TableKey, l.TableOperation, l.CreatedByID, u.KnownAs, l.CreatedDate
+  FROM Audit.SystemLog l JOIN Security.Users u ON u.UserID = l.CreatedByID
+  WHERE ($1 IS NULL OR lower(l.TableName) = lower($1)) AND ($2 IS NULL OR l.TableKey = $2)
+    AND ($3 IS NULL OR lower(l.TableOperation) = lower($3)) AND ($4 IS NULL OR l.CreatedByID = $4)
+    AND ($5 IS NULL OR l.CreatedDate >= $5) AND ($6 IS NULL OR l.CreatedDate <= $6)
+  ORDER BY l.SystemLogID
+$$;
+
+-- Admin: CRM searches and template testers
+-- A null entity or item, flag or empty text leaves that filter open; sender and recipients match
+-- any part; the dates bound the creation date.
+CREATE FUNCTION Crm.Pr_MessageSearch(EntityID int4, ItemID int8, Sender text, Recipients text, IsHtml bool,
+    StartDate timestamp, EndDate timestamp)
+RETURNS TABLE (MessageID int8, MessageTypeID int2, EntityID int4, ItemID int8, Sender text, Recipients text, CC text,
+    BCC text, Subject text, Message1 text, IsHtml bool, SentDate timestamp, Retries int4, IsCancelled bool,
+    CreatedByID int8, CreatedDate timestamp, UpdatedByID int8, UpdatedDate timestamp, KnownAs text) LANGUAGE sql STABLE AS $$
+  SELECT m.MessageID, m.MessageTypeID, m.EntityID, m.ItemID, m.Sender, m.Recipients, m.CC, m.BCC, m.Subject, m.Message,
+         m.IsHtml, m.SentDate, m.Retries, m.IsCancelled, m.CreatedByID, m.CreatedDate, m.UpdatedByID, m.UpdatedDate, u.KnownAs
+  FROM Crm.Messages m JOIN Security.Users u ON u.UserID = m.CreatedByID
+  WHERE ($1 IS NULL OR m.EntityID = $1) AND ($2 IS NULL OR m.ItemID = $2)
+    AND (coalesce($3, '') = '' OR strpos(lower(m.Sender), lower($3)) > 0)
+    AND (coalesce($4, '') = '' OR strpos(lower(m.Recipients), lower($4)) > 0)
+    AND ($5 IS NULL OR m.IsHtml = $5) AND ($6 IS NULL OR m.CreatedDate >= $6) AND ($7 IS NULL OR m.CreatedDate <= $7)
+  ORDER BY m.MessageID DESC
+$$;
+
+-- The template with each [[Column]] in its subject and message replaced by that column of the
+-- first row of its dataset script, which runs as given with $1 = EntityID and $2 = ItemID.
+CREATE FUNCTION Crm.Pr_MessageTemplateTester(EntityID int2, ItemID int8, MessageTemplateID int8)
+RETURNS SETOF Crm.MessageTemplates LANGUAGE plpgsql AS $$
+DECLARE vTemplate Crm.MessageTemplates; vRow json; vField record;
+BEGIN
+  SELECT * INTO vTemplate FROM Crm.MessageTemplates t WHERE t.MessageTemplateID = $3;
+  IF NOT FOUND THEN RETURN; END IF;
+  IF coalesce(vTemplate.DatasetSqlScript, '') <> '' THEN
+    EXECUTE 'SELECT row_to_json(d) FROM (' || vTemplate.DatasetSqlScript || ') d LIMIT 1' INTO vRow USING $1, $2;
+    FOR vField IN SELECT * FROM json_each_text(vRow) LOOP
+      vTemplate.Subject := replace(vTemplate.Subject, '[[' || vField.key || ']]', coalesce(vField.value, ''));
+      vTemplate.Message := replace(vTemplate.Message, '[[' || vField.key || ']]', coalesce(vField.value, ''));
+    END LOOP;
+  END IF;
+  RETURN NEXT vTemplate;
+END $$;
+
+-- One row per row of the template's recipient script (run as given): its first column as the
+-- recipients, with the template's subject and message.
+CREATE FUNCTION Crm.Pr_MessageTemplateSqlTester(MessageTemplateID int8)
+RETURNS TABLE (MessageTemplateSqlTesterID int8, Recipients text, Subject text, Message text) LANGUAGE plpgsql AS $$
+DECLARE vTemplate Crm.MessageTemplates; vRow json; vCount int8 := 0;
+BEGIN
+  SELECT * INTO vTemplate FROM Crm.MessageTemplates t WHERE t.MessageTemplateID = $1;
+  IF NOT FOUND OR coalesce(vTemplate.RecipientSqlScript, '') = '' THEN RETURN; END IF;
+  FOR vRow IN EXECUTE 'SELECT row_to_json(r) FROM (' || vTemplate.RecipientSqlScript || ') r' LOOP
+    vCount := vCount + 1;
+    MessageTemplateSqlTesterID := vCount;
+    Recipients := (SELECT value FROM json_each_text(vRow) LIMIT 1);
+    Subject := vTemplate.Subject;
+    Message := vTemplate.Message;
+    RETURN NEXT;
+  END LOOP;
+END $$;

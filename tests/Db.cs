@@ -6,6 +6,9 @@ using System.Security.Principal;
 using System.Web;
 using Npgsql;
 
+// The tests share one database, and some read the newest rows of a table.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Lannera.Afx.Tests
 {
     /// <summary>

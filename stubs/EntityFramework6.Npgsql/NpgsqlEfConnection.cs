@@ -88,6 +88,9 @@ namespace Npgsql
         /// <summary>The type of each result column, where the command was made from a query tree.</summary>
         internal Type[] ColumnTypes { get; set; }
 
+        /// <summary>Where set, the names of the columns that ColumnTypes gives, for a result read by name.</summary>
+        internal string[] ColumnNames { get; set; }
+
         public override string CommandText { get; set; }
         public override int CommandTimeout { get { return _inner.CommandTimeout; } set { _inner.CommandTimeout = value; } }
         public override CommandType CommandType { get; set; } = CommandType.Text;
@@ -109,7 +112,7 @@ namespace Npgsql
 
         public object Clone()
         {
-            var clone = new NpgsqlEfCommand { CommandText = CommandText, CommandType = CommandType, CommandTimeout = CommandTimeout, ColumnTypes = ColumnTypes };
+            var clone = new NpgsqlEfCommand { CommandText = CommandText, CommandType = CommandType, CommandTimeout = CommandTimeout, ColumnTypes = ColumnTypes, ColumnNames = ColumnNames };
             foreach (DbParameter parameter in _parameters)
                 clone.Parameters.Add(((ICloneable)parameter).Clone());
             return clone;
@@ -144,7 +147,7 @@ namespace Npgsql
 
         protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior)
         {
-            return new NpgsqlEfDataReader(Ready().ExecuteReader(behavior), ColumnTypes);
+            return new NpgsqlEfDataReader(Ready().ExecuteReader(behavior), ColumnTypes, ColumnNames);
         }
 
         protected override void Dispose(bool disposing)
@@ -195,16 +198,20 @@ namespace Npgsql
     {
         private readonly NpgsqlDataReader _inner;
         private readonly Type[] _types;
+        private readonly string[] _names;
 
-        internal NpgsqlEfDataReader(NpgsqlDataReader inner, Type[] types)
+        internal NpgsqlEfDataReader(NpgsqlDataReader inner, Type[] types, string[] names)
         {
             _inner = inner;
             _types = types;
+            _names = names;
         }
 
         private Type Expected(int ordinal)
         {
-            return _types != null && ordinal < _types.Length ? _types[ordinal] : null;
+            if (_names != null)
+                ordinal = Array.FindIndex(_names, n => string.Equals(n, _inner.GetName(ordinal), StringComparison.OrdinalIgnoreCase));
+            return _types != null && ordinal >= 0 && ordinal < _types.Length ? _types[ordinal] : null;
         }
 
         public override object GetValue(int ordinal)

@@ -32,6 +32,7 @@ namespace Npgsql
             var generator = new NpgsqlSqlGenerator();
             command.CommandText = generator.Generate(commandTree);
             command.ColumnTypes = generator.ColumnTypes;
+            command.ColumnNames = generator.ColumnNames;
             foreach (var parameter in commandTree.Parameters)
                 command.Parameters.Add(CreateParameter(parameter.Key, parameter.Value, null));
             foreach (var constant in generator.Constants)

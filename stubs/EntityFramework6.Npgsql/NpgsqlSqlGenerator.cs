@@ -36,6 +36,9 @@ namespace Npgsql
         private int _names;
 
         public Type[] ColumnTypes { get; private set; }
+
+        /// <summary>The names of the columns whose types ColumnTypes gives, where they are read by name.</summary>
+        public string[] ColumnNames { get; private set; }
         public Dictionary<string, DbConstantExpression> Constants = new Dictionary<string, DbConstantExpression>();
 
         public string Generate(DbCommandTree tree)
@@ -51,6 +54,15 @@ namespace Npgsql
             if (function != null)
             {
                 EdmFunction f = function.EdmFunction;
+                var result = function.ResultType == null ? null : ((CollectionType)function.ResultType.EdmType).TypeUsage;
+                if (result != null && result.EdmType is RowType)
+                {
+                    var columns = ((RowType)result.EdmType).Properties;
+                    ColumnNames = columns.Select(c => c.Name).ToArray();
+                    ColumnTypes = columns.Select(c => ((PrimitiveType)c.TypeUsage.EdmType).ClrEquivalentType).ToArray();
+                }
+                else if (result != null)
+                    ColumnTypes = new[] { ((PrimitiveType)result.EdmType).ClrEquivalentType };
                 return "SELECT * FROM " + Quote(f.Schema) + "." + Quote(f.StoreFunctionNameAttribute ?? f.Name) +
                        "(" + string.Join(", ", f.Parameters.Select(p => "@" + p.Name)) + ")";
             }
