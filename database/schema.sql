@@ -415,3 +415,111 @@ BEGIN
     RETURN NEXT;
   END LOOP;
 END $$;
+
+-- Forms: checklists
+CREATE TABLE Form.CaptureFields (CaptureFieldID int2 PRIMARY KEY, Description text NOT NULL, IsCancelled bool NOT NULL DEFAULT false);
+INSERT INTO Form.CaptureFields VALUES (1, 'Text', false), (2, 'Yes/No', false), (3, 'Number', false), (4, 'Date', false),
+  (5, 'Date and time', false), (6, 'Signature', true);
+CREATE TABLE Form.ChecklistTemplateStatuses (ChecklistTemplateStatusID int2 PRIMARY KEY, Description text NOT NULL, IsCancelled bool NOT NULL DEFAULT false);
+INSERT INTO Form.ChecklistTemplateStatuses VALUES (1, 'Pending', false), (2, 'Active', false), (3, 'InActive', false), (4, 'Cancelled', false);
+CREATE TABLE Form.ChecklistTemplates (
+  ChecklistTemplateID bigserial PRIMARY KEY, EntityID int4 NOT NULL, ItemID int8 NOT NULL,
+  ChecklistTemplateStatusID int2 NOT NULL REFERENCES Form.ChecklistTemplateStatuses, ChecklistTitle text,
+  Version int2 NOT NULL DEFAULT 1, IsCancelled bool NOT NULL DEFAULT false);
+CREATE TABLE Form.ChecklistTemplateQuestions (
+  ChecklistTemplateQuestionID bigserial PRIMARY KEY, ChecklistTemplateID int8 NOT NULL REFERENCES Form.ChecklistTemplates,
+  CaptureFieldID int2 NOT NULL REFERENCES Form.CaptureFields, Question text, CommentLabel text, RelatedLinks text,
+  OrderBy int8 NOT NULL DEFAULT 0, IsCancelled bool NOT NULL DEFAULT false, DataSourceName text, DataSourceCriteria text);
+CREATE TABLE Form.ChecklistResults (
+  ChecklistResultID bigserial PRIMARY KEY, EntityID int4 NOT NULL, ItemID int8 NOT NULL,
+  ChecklistTemplateQuestionID int8 NOT NULL REFERENCES Form.ChecklistTemplateQuestions, Result text, Comments text,
+  UpdatedByID int8 NOT NULL REFERENCES Security.Users, UpdatedDate timestamp NOT NULL DEFAULT getdate(),
+  CONSTRAINT UQ_ChecklistResults UNIQUE (EntityID, ItemID, ChecklistTemplateQuestionID));
+
+-- Inserts the answer, or updates the one for the same entity, item and question; gives the
+-- result's ID, or -1 when the user is not known.
+CREATE FUNCTION Form.Pr_ChecklistResultUpsert(EntityID int4, ItemID int8, ChecklistTemplateQuestionID int8, Result text,
+    Comments text, ChecklistResultByUserName text) RETURNS int8 LANGUAGE plpgsql AS $$
+DECLARE vUserID int8 := Security.Fn_GetUserID(ChecklistResultByUserName); vID int8;
+BEGIN
+  IF vUserID IS NULL THEN RETURN -1; END IF;
+  INSERT INTO Form.ChecklistResults AS r (EntityID, ItemID, ChecklistTemplateQuestionID, Result, Comments, UpdatedByID)
+  VALUES ($1, $2, $3, $4, $5, vUserID)
+  ON CONFLICT ON CONSTRAINT UQ_ChecklistResults
+  DO UPDATE SET Result = EXCLUDED.Result, Comments = EXCLUDED.Comments, UpdatedByID = vUserID, UpdatedDate = getdate()
+  RETURNING r.ChecklistResultID INTO vID;
+  RETURN vID;
+END $$;
+
+-- Forms: hyperlinks
+CREATE TABLE Form.HyperLinks (
+  HyperLinkID bigserial PRIMARY KEY, EntityID int4 NOT NULL, ItemID int8 NOT NULL, Title text, Description text, Url text,
+  ThumbnailUrl text, OpenInNewWindow bool NOT NULL DEFAULT false, OrderBy int4 NOT NULL DEFAULT 0,
+  IsCancelled bool NOT NULL DEFAULT false,
+  CreatedByID int8 NOT NULL REFERENCES Security.Users, CreatedDate timestamp NOT NULL DEFAULT getdate(),
+  UpdatedByID int8 NOT NULL REFERENCES Security.Users, UpdatedDate timestamp NOT NULL DEFAULT getdate());
+
+-- The new link's ID (placed after the item's other links), or -1 when the user is not known.
+CREATE FUNCTION Form.Pr_HyperLinkCreate(EntityID int4, ItemID int8, Title text, Description text, Url text,
+    ThumbnailUrl text, OpenInNewWindow bool, HyperLinkByUserName text) RETURNS int8 LANGUAGE plpgsql AS $$
+DECLARE vUserID int8 := Security.Fn_GetUserID(HyperLinkByUserName); vID int8;
+BEGIN
+  IF vUserID IS NULL THEN RETURN -1; END IF;
+  INSERT INTO Form.HyperLinks (EntityID, ItemID, Title, Description, Url, ThumbnailUrl, OpenInNewWindow, OrderBy, CreatedByID, UpdatedByID)
+  SELECT $1, $2, $3, $4, $5, $6, $7, coalesce(max(h.OrderBy), 0) + 1, vUserID, vUserID
+  FROM Form.HyperLinks h WHERE h.EntityID = $1 AND h.ItemID = $2
+  RETURNING HyperLinks.HyperLinkID INTO vID;
+  RETURN vID;
+END $$;
+
+CREATE FUNCTION Form.Pr_HyperLinkUpdate(HyperLinkID int8, Title text, Description text, Url text, ThumbnailUrl text,
+    OpenInNewWindow bool, HyperLinkByUserName text) RETURNS bool LANGUAGE plpgsql AS $$
+DECLARE vUserID int8 := Security.Fn_GetUserID(HyperLinkByUserName);
+BEGIN
+  IF vUserID IS NULL THEN RETURN false; END IF;
+  UPDATE Form.HyperLinks h SET Title = $2, Description = $3, Url = $4, ThumbnailUrl = $5, OpenInNewWindow = $6,
+      UpdatedByID = vUserID, UpdatedDate = getdate()
+  WHERE h.HyperLinkID = $1 AND NOT h.IsCancelled;
+  RETURN FOUND;
+END $$;
+
+CREATE FUNCTION Form.Pr_HyperLinkDelete(HyperLinkID int8, HyperLinkByUserName text) RETURNS bool LANGUAGE plpgsql AS $$
+DECLARE vUserID int8 := Security.Fn_GetUserID(HyperLinkByUserName);
+BEGIN
+  IF vUserID IS NULL THEN RETURN false; END IF;
+  UPDATE Form.HyperLinks h SET IsCancelled = true, UpdatedByID = vUserID, UpdatedDate = getdate()
+  WHERE h.HyperLinkID = $1 AND NOT h.IsCancelled;
+  RETURN FOUND;
+END $$;
+
+-- Forms: form templates
+CREATE TABLE Form.Forms (
+  FormID bigserial PRIMARY KEY, Title text, WorkflowID int8, EntityID int8, IsCancelled bool NOT NULL DEFAULT false,
+  IsBaseFieldsOnly bool NOT NULL DEFAULT false);
+CREATE TABLE Form.FormTags (
+  FormTagID bigserial PRIMARY KEY, FormID int8 NOT NULL REFERENCES Form.Forms, Title text, Description text,
+  IsCancelled bool NOT NULL DEFAULT false, FormTagTypeID int2, ReviewRequiredByRoleID int2);
+CREATE TABLE Form.FormTemplates (
+  FormTemplateID bigserial PRIMARY KEY, FormID int8 NOT NULL REFERENCES Form.Forms, FormTemplateStatusID int2 NOT NULL,
+  Version int2 NOT NULL DEFAULT 1,
+  CreatedByID int8 NOT NULL DEFAULT 1 REFERENCES Security.Users, CreatedDate timestamp NOT NULL DEFAULT getdate(),
+  UpdatedByID int8 NOT NULL DEFAULT 1 REFERENCES Security.Users, UpdatedDate timestamp NOT NULL DEFAULT getdate());
+CREATE TABLE Form.FormTemplateSections (
+  FormTemplateSectionID bigserial PRIMARY KEY, FormTemplateID int8 REFERENCES Form.FormTemplates, Title text,
+  Description text, Abbreviation text, OrderBy int2 NOT NULL DEFAULT 0, IsCancelled bool NOT NULL DEFAULT false,
+  IsEnabled text, IsCollapsed text, IsHidden text);
+CREATE TABLE Form.FormTemplateSectionFields (
+  FormTemplateSectionFieldID bigserial PRIMARY KEY, FormTemplateSectionID int8 NOT NULL REFERENCES Form.FormTemplateSections,
+  CaptureFieldID int2 NOT NULL REFERENCES Form.CaptureFields, FieldLabel text, FieldName text, FieldLocation text,
+  FieldToolTip text, FieldDefault text, GroupName text, DisplayType text, OrderBy int8 NOT NULL DEFAULT 0,
+  DataSourceName text, DataSourceCriteria text, IsRequired text, ValidationRules text, IsVisible text, IsEnabled text,
+  IsCancelled bool NOT NULL DEFAULT false, IncludeOnSearchView bool NOT NULL DEFAULT false, DataSourcePrimaryKey text,
+  IncludeInPerformanceStatistics bool NOT NULL DEFAULT false, FieldErrorToolTip text);
+CREATE TABLE Form.FormTemplateDocuments (
+  FormTemplateDocumentID bigserial PRIMARY KEY, FormTemplateID int8 NOT NULL REFERENCES Form.FormTemplates,
+  DocumentTypeID int2 NOT NULL, OrderBy int2 NOT NULL DEFAULT 0, IsCancelled bool NOT NULL DEFAULT false,
+  IsAvailableForUploadSql text, IsRequiredSql text, IsRequiredWeb text);
+CREATE TABLE Form.FormTemplateDocumentChecks (
+  FormTemplateDocumentCheckID bigserial PRIMARY KEY, FormTemplateDocumentID int8 NOT NULL REFERENCES Form.FormTemplateDocuments,
+  Title text, RelatedFormTemplateSectionID int8, IsRequired text, RelatedFormTemplateSectionFieldIDs text,
+  ContinueVerificationOnFailure bool, OrderBy int8 NOT NULL DEFAULT 0);
