@@ -523,3 +523,83 @@ CREATE TABLE Form.FormTemplateDocumentChecks (
   FormTemplateDocumentCheckID bigserial PRIMARY KEY, FormTemplateDocumentID int8 NOT NULL REFERENCES Form.FormTemplateDocuments,
   Title text, RelatedFormTemplateSectionID int8, IsRequired text, RelatedFormTemplateSectionFieldIDs text,
   ContinueVerificationOnFailure bool, OrderBy int8 NOT NULL DEFAULT 0);
+
+-- Documents
+INSERT INTO System.Settings (Name, Value) VALUES
+  ('ExcelExportDefaultSheetName', 'Export'), ('ExcelExportDefaultColumnValue', '20'), ('ExcelExportRowHeight', '15'),
+  ('ExcelExportHeaderFG', 'FFFFFFFF'), ('ExcelExportHeaderBG', 'FF1F4E78'), ('ExcelExportHeaderFontHeight', '11'),
+  ('ExcelExportHeaderFontStyle', 'Calibri'), ('ExcelExportCellFG', 'FF000000'), ('ExcelExportRowBG', 'FFFFFFFF'),
+  ('ExcelExportRowAlt', 'FFDDEBF7'), ('ExcelExportRowBottomBorder', 'FFBFBFBF'), ('ExcelExportRowFontHeight', '10'),
+  ('ExcelExportRowFontStyle', 'Calibri');
+CREATE TABLE Doc.DocumentMimeTypes (
+  DocumentMimeTypeID int2 PRIMARY KEY, MimeType text NOT NULL UNIQUE, IconFileName text, IsCancelled bool NOT NULL DEFAULT false);
+INSERT INTO Doc.DocumentMimeTypes VALUES (1, 'application/octet-stream', 'file.png', false), (2, 'text/plain', 'txt.png', false),
+  (3, 'application/pdf', 'pdf.png', false),
+  (4, 'application/vnd.openxmlformats-officedocument.wordprocessingml.document', 'docx.png', false),
+  (5, 'application/vnd.openxmlformats-officedocument.spreadsheetml.sheet', 'xlsx.png', false), (6, 'image/png', 'png.png', false);
+CREATE TABLE Doc.DocumentStoreTypes (DocumentStoreTypeID int2 PRIMARY KEY, Description text NOT NULL);
+INSERT INTO Doc.DocumentStoreTypes VALUES (1, 'SharePoint 2010'), (2, 'SQL');
+CREATE TABLE Doc.AuthTypes (AuthTypeID int2 PRIMARY KEY, Title text NOT NULL);
+INSERT INTO Doc.AuthTypes VALUES (1, 'Anonymous'), (2, 'Network Credential');
+-- Each kind of record that documents attach to, with the table or view that holds its data.
+CREATE TABLE Doc.DocumentEntities (
+  EntityID int4 PRIMARY KEY, EntityName text NOT NULL, EntityTableName text, EntityKey text, EntityViewName text,
+  FolderPrefix text NOT NULL, IsCancelled bool NOT NULL DEFAULT false, EntityDataTableName text);
+CREATE TABLE Doc.DocumentTypes (
+  DocumentTypeID int2 PRIMARY KEY, Description text NOT NULL, EntityID int4, IsCancelled bool NOT NULL DEFAULT false,
+  IsDocumentTemplate bool NOT NULL DEFAULT false, IsDocumentTitleEditable bool NOT NULL DEFAULT false);
+CREATE TABLE Doc.DocumentStoreLocations (
+  DocumentStoreLocationID bigserial PRIMARY KEY, DocumentStoreTypeID int2 NOT NULL REFERENCES Doc.DocumentStoreTypes,
+  Title text, ConnectionString text, AuthTypeID int2 NOT NULL REFERENCES Doc.AuthTypes, AuthDomain text, AuthUser text,
+  AuthPassword text, IsCancelled bool NOT NULL DEFAULT false,
+  CreatedByID int8 NOT NULL DEFAULT 1 REFERENCES Security.Users, CreatedDate timestamp NOT NULL DEFAULT getdate(),
+  UpdatedByID int8 NOT NULL DEFAULT 1 REFERENCES Security.Users, UpdatedDate timestamp NOT NULL DEFAULT getdate());
+CREATE TABLE Doc.Documents (
+  DocumentID bigserial PRIMARY KEY, DocumentTypeID int2 NOT NULL REFERENCES Doc.DocumentTypes, EntityID int4 NOT NULL,
+  ItemID int8 NOT NULL, Title text, Description text, DocumentMimeTypeID int2 NOT NULL REFERENCES Doc.DocumentMimeTypes,
+  DocumentStoreLocationID int8 NOT NULL REFERENCES Doc.DocumentStoreLocations, IsCancelled bool NOT NULL DEFAULT false,
+  CreatedByID int8 NOT NULL REFERENCES Security.Users, CreatedDate timestamp NOT NULL DEFAULT getdate(),
+  UpdatedByID int8 NOT NULL REFERENCES Security.Users, UpdatedDate timestamp NOT NULL DEFAULT getdate());
+CREATE TABLE Doc.DocumentStores (
+  DocumentStoreID bigserial PRIMARY KEY, DocumentID int8 NOT NULL REFERENCES Doc.Documents, Version int2 NOT NULL DEFAULT 1,
+  ContentBLOB bytea, MimeType text, Size int8 NOT NULL DEFAULT 0, Name text, Ext text);
+
+-- Copies each listed document (a comma-separated list of IDs) and its stored content to the
+-- target entity and item. Gives '1', or the reason nothing was copied.
+CREATE FUNCTION Doc.Pr_DocumentCopyMany(DocumentIDs text, ItemID int8, EntityID int4, CopiedByUserID int8)
+RETURNS text LANGUAGE plpgsql AS $$
+DECLARE vIDs int8[]; vSource Doc.Documents; vNewID int8;
+BEGIN
+  BEGIN
+    vIDs := CAST(string_to_array(replace($1, ' ', ''), ',') AS int8[]);
+  EXCEPTION WHEN invalid_text_representation THEN
+    RETURN 'The document list ' || coalesce($1, '') || ' is not a list of IDs.';
+  END;
+  IF coalesce(array_length(vIDs, 1), 0) = 0 THEN RETURN 'No documents to copy.'; END IF;
+  IF (SELECT count(*) FROM Doc.Documents d WHERE d.DocumentID = ANY (vIDs) AND NOT d.IsCancelled) <> array_length(vIDs, 1) THEN
+    RETURN 'One or more documents do not exist.';
+  END IF;
+  FOR vSource IN SELECT * FROM Doc.Documents d WHERE d.DocumentID = ANY (vIDs) ORDER BY d.DocumentID LOOP
+    INSERT INTO Doc.Documents (DocumentTypeID, EntityID, ItemID, Title, Description, DocumentMimeTypeID, DocumentStoreLocationID, CreatedByID, UpdatedByID)
+    VALUES (vSource.DocumentTypeID, $3, $2, vSource.Title, vSource.Description, vSource.DocumentMimeTypeID, vSource.DocumentStoreLocationID, $4, $4)
+    RETURNING Documents.DocumentID INTO vNewID;
+    INSERT INTO Doc.DocumentStores (DocumentID, Version, ContentBLOB, MimeType, Size, Name, Ext)
+    SELECT vNewID, s.Version, s.ContentBLOB, s.MimeType, s.Size, s.Name, s.Ext FROM Doc.DocumentStores s WHERE s.DocumentID = vSource.DocumentID;
+  END LOOP;
+  RETURN '1';
+END $$;
+
+-- The item's row as <Data><column>value</column>...</Data>, read from the entity's data table
+-- (or its view, or its table) by its key column; the item ID goes in as a parameter.
+CREATE FUNCTION Doc.Pr_DocumentTemplateDataGet(EntityID int4, ItemID int8) RETURNS text LANGUAGE plpgsql AS $$
+DECLARE vEntity Doc.DocumentEntities; vRow json;
+BEGIN
+  SELECT * INTO vEntity FROM Doc.DocumentEntities e WHERE e.EntityID = $1;
+  IF NOT FOUND THEN RETURN NULL; END IF;
+  EXECUTE 'SELECT row_to_json(t) FROM ' || coalesce(vEntity.EntityDataTableName, vEntity.EntityViewName, vEntity.EntityTableName) ||
+          ' t WHERE ' || vEntity.EntityKey || ' = $1' INTO vRow USING $2;
+  IF vRow IS NULL THEN RETURN NULL; END IF;
+  RETURN '<Data>' || (SELECT string_agg('<' || f.key || '>' ||
+           replace(replace(replace(coalesce(f.value, ''), '&', '&amp;'), '<', '&lt;'), '>', '&gt;') || '</' || f.key || '>', '')
+         FROM json_each_text(vRow) f) || '</Data>';
+END $$;

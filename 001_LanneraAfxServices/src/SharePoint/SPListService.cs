@@ -86,7 +86,7 @@ namespace Lannera.Afx.Services.SharePoint
         public void RenameFolder(string listUrl, string oldFolder, string newFolder)
         {
             SPListInfo list = new SPListInfo(listUrl);
-            string folderUrl = list.RelativeListUrl + "/" + oldFolder;
+            string folderUrl = Uri.UnescapeDataString(list.RelativeListUrl) + "/" + oldFolder;
             XElement query = new XElement("Query", new XElement("Where", new XElement("Eq",
                 new XElement("FieldRef", new XAttribute("Name", "FileRef")),
                 new XElement("Value", new XAttribute("Type", "Text"), folderUrl))));
