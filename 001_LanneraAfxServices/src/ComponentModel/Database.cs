@@ -51,7 +51,6 @@ namespace Lannera.Afx.ComponentModel
 
         public void Update<T>(T entity) where T : class
         {
-            Context.Set<T>().Attach(entity);
             Context.Entry(entity).State = EntityState.Modified;
         }
 
