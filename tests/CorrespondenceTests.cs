@@ -26,7 +26,9 @@ namespace Lannera.Afx.Tests
             Assert.Equal("Email", message.MessageType.Description);
             Assert.Equal(userID, message.UserCreatedBy.UserID);
             Assert.Equal(userName + "@example.com", message.Sender);
-            Assert.Equal(new[] { "Email", "Sms" }, correspondence.GetMessages(5, itemID).Select(m => m.MessageType.Description));
+            var messages = correspondence.GetMessages(5, itemID).ToList();
+            Assert.Equal(new[] { "Email", "Sms" }, messages.Select(m => m.MessageType.Description));
+            Assert.All(messages, m => Assert.Equal(userID, m.UserCreatedBy.UserID));
 
             Assert.Equal("<b>To:</b> b@example.com<br /><b>Created Date:</b> " + message.CreatedDate.ToShortDateString() +
                          "<br /><b>Sent Date:</b> Not Sent Yet<br /><br />&lt;p&gt;Fish &amp; chips&lt;/p&gt;",

@@ -43,6 +43,7 @@ namespace Lannera.Afx.Tests
             }
             using (var client = new IntegrationWebClient())
                 Assert.Equal(content, client.DownloadData(ListUrl + "/INV/0000042/b.txt"));
+            Assert.False(ServicePointManager.Expect100Continue);
         }
 
         [Fact]
