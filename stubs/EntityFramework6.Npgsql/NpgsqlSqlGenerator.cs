@@ -231,42 +231,19 @@ namespace Npgsql
                         rel = Relation(limit.Argument);
                         return new Rel { Sql = "SELECT * FROM (" + rel.Sql + ") AS " + Name(Fresh("t")) + " LIMIT " + Scalar(limit.Limit), Cols = Copy(rel.Cols) };
                     }
-                case DbExpressionKind.Distinct:
-                    rel = Relation(((DbDistinctExpression)e).Argument);
-                    return new Rel { Sql = "SELECT DISTINCT * FROM (" + rel.Sql + ") AS " + Name(Fresh("t")), Cols = Copy(rel.Cols) };
                 case DbExpressionKind.InnerJoin:
                 case DbExpressionKind.LeftOuterJoin:
-                case DbExpressionKind.FullOuterJoin:
                     {
                         var join = (DbJoinExpression)e;
                         Rel right;
                         Scope previousRight;
                         Scope left = Bind(join.Left, out rel, out previous);
                         Scope rightScope = Bind(join.Right, out right, out previousRight);
-                        string kind = e.ExpressionKind == DbExpressionKind.InnerJoin ? " INNER JOIN " :
-                                      e.ExpressionKind == DbExpressionKind.LeftOuterJoin ? " LEFT JOIN " : " FULL JOIN ";
+                        string kind = e.ExpressionKind == DbExpressionKind.InnerJoin ? " INNER JOIN " : " LEFT JOIN ";
                         Rel result = Combine(new[] { Tuple.Create(join.Left.VariableName, left), Tuple.Create(join.Right.VariableName, rightScope) },
                             " FROM (" + rel.Sql + ") AS " + left.Alias + kind + "(" + right.Sql + ") AS " + rightScope.Alias + " ON " + Scalar(join.JoinCondition));
                         Unbind(join.Right.VariableName, previousRight);
                         Unbind(join.Left.VariableName, previous);
-                        return result;
-                    }
-                case DbExpressionKind.CrossJoin:
-                    {
-                        var cross = (DbCrossJoinExpression)e;
-                        var bound = new List<Tuple<string, Scope>>();
-                        var previousScopes = new List<Scope>();
-                        var from = new List<string>();
-                        foreach (DbExpressionBinding input in cross.Inputs)
-                        {
-                            Scope scope = Bind(input, out rel, out previous);
-                            previousScopes.Add(previous);
-                            bound.Add(Tuple.Create(input.VariableName, scope));
-                            from.Add("(" + rel.Sql + ") AS " + scope.Alias);
-                        }
-                        Rel result = Combine(bound, " FROM " + string.Join(" CROSS JOIN ", from));
-                        for (int i = bound.Count - 1; i >= 0; i--)
-                            Unbind(bound[i].Item1, previousScopes[i]);
                         return result;
                     }
                 case DbExpressionKind.CrossApply:
@@ -295,20 +272,6 @@ namespace Npgsql
                                      string.Join(", ", left.Cols.Select(c => Name(right.Cols.First(r => r.Path == c.Path).Name))) +
                                      " FROM (" + right.Sql + ") AS " + Name(Fresh("t"));
                         return new Rel { Sql = sql, Cols = cols };
-                    }
-                case DbExpressionKind.NewInstance:
-                    {
-                        // A literal collection, such as the single row that a projection of
-                        // constants starts from.
-                        var rows = ((DbNewInstanceExpression)e).Arguments.Select(a =>
-                        {
-                            var values = new List<Tuple<string, string, TypeUsage>>();
-                            Expand(a, "", values);
-                            return values;
-                        }).ToList();
-                        Rel first = Select(rows[0], "");
-                        first.Sql = string.Join(" UNION ALL ", new[] { first.Sql }.Concat(rows.Skip(1).Select(r => "SELECT " + string.Join(", ", r.Select(v => v.Item2)))));
-                        return first;
                     }
                 default:
                     throw new NotSupportedException("Expression kind " + e.ExpressionKind + " is not supported.");
@@ -391,12 +354,6 @@ namespace Npgsql
                 case DbExpressionKind.GreaterThanOrEquals: return Binary(e, " >= ");
                 case DbExpressionKind.And: return Binary(e, " AND ");
                 case DbExpressionKind.Or: return Binary(e, " OR ");
-                case DbExpressionKind.Plus: return Binary(e, " + ");
-                case DbExpressionKind.Minus: return Binary(e, " - ");
-                case DbExpressionKind.Multiply: return Binary(e, " * ");
-                case DbExpressionKind.Divide: return Binary(e, " / ");
-                case DbExpressionKind.Modulo: return Binary(e, " % ");
-                case DbExpressionKind.UnaryMinus: return "(-" + Scalar(((DbUnaryExpression)e).Argument) + ")";
                 case DbExpressionKind.Not: return "(NOT " + Scalar(((DbNotExpression)e).Argument) + ")";
                 case DbExpressionKind.IsNull: return "(" + Scalar(((DbIsNullExpression)e).Argument) + " IS NULL)";
                 case DbExpressionKind.Like:
@@ -414,20 +371,6 @@ namespace Npgsql
                 case DbExpressionKind.Cast:
                     return "CAST(" + Scalar(((DbCastExpression)e).Argument) + " AS " +
                            NpgsqlProviderManifest.SqlTypeOf(((PrimitiveType)e.ResultType.EdmType).PrimitiveTypeKind) + ")";
-                case DbExpressionKind.In:
-                    {
-                        var @in = (DbInExpression)e;
-                        return "(" + Scalar(@in.Item) + " IN (" + string.Join(", ", @in.List.Select(Scalar)) + "))";
-                    }
-                case DbExpressionKind.IsEmpty:
-                    return "(NOT EXISTS (" + Relation(((DbIsEmptyExpression)e).Argument).Sql + "))";
-                case DbExpressionKind.Element:
-                    {
-                        Rel rel = Relation(((DbElementExpression)e).Argument);
-                        return "(SELECT " + Name(rel.Cols[0].Name) + " FROM (" + rel.Sql + ") AS " + Name(Fresh("t")) + " LIMIT 1)";
-                    }
-                case DbExpressionKind.Function:
-                    return Function((DbFunctionExpression)e);
                 default:
                     throw new NotSupportedException("Expression kind " + e.ExpressionKind + " is not supported.");
             }
@@ -437,44 +380,6 @@ namespace Npgsql
         {
             var binary = (DbBinaryExpression)e;
             return "(" + Scalar(binary.Left) + op + Scalar(binary.Right) + ")";
-        }
-
-        private static readonly Dictionary<string, string> SameName = new Dictionary<string, string>
-        {
-            { "ToLower", "lower" }, { "ToUpper", "upper" }, { "Trim", "btrim" }, { "LTrim", "ltrim" }, { "RTrim", "rtrim" },
-            { "Length", "char_length" }, { "Substring", "substr" }, { "Replace", "replace" }, { "Left", "left" }, { "Right", "right" },
-            { "Abs", "abs" }, { "Ceiling", "ceiling" }, { "Floor", "floor" }, { "Round", "round" }, { "Reverse", "reverse" }
-        };
-
-        private string Function(DbFunctionExpression e)
-        {
-            List<string> args = e.Arguments.Select(Scalar).ToList();
-            EdmFunction f = e.Function;
-            if (f.NamespaceName != "Edm")
-                return (f.BuiltInAttribute ? "" : Quote(f.Schema) + ".") + Quote(f.StoreFunctionNameAttribute ?? f.Name) + "(" + string.Join(", ", args) + ")";
-
-            string name;
-            if (SameName.TryGetValue(f.Name, out name))
-                return name + "(" + string.Join(", ", args) + ")";
-            switch (f.Name)
-            {
-                case "Concat": return "(" + args[0] + " || " + args[1] + ")";
-                case "Contains": return "(strpos(" + args[0] + ", " + args[1] + ") > 0)";
-                case "StartsWith": return "(strpos(" + args[0] + ", " + args[1] + ") = 1)";
-                case "EndsWith": return "(right(" + args[0] + ", char_length(" + args[1] + ")) = " + args[1] + ")";
-                case "IndexOf": return "strpos(" + args[1] + ", " + args[0] + ")";
-                case "Year":
-                case "Month":
-                case "Day":
-                case "Hour":
-                case "Minute":
-                    return "CAST(date_part('" + f.Name.ToLowerInvariant() + "', " + args[0] + ") AS int4)";
-                case "Second": return "CAST(floor(date_part('second', " + args[0] + ")) AS int4)";
-                case "CurrentDateTime": return "LOCALTIMESTAMP";
-                case "TruncateTime": return "date_trunc('day', " + args[0] + ")";
-                case "AddDays": return "(" + args[0] + " + " + args[1] + " * interval '1 day')";
-                default: throw new NotSupportedException("Function " + f.FullName + " is not supported.");
-            }
         }
 
         #endregion
