@@ -123,10 +123,7 @@ namespace Npgsql
             else if (update != null)
             {
                 var sets = update.SetClauses.Cast<DbSetClause>().ToList();
-                if (sets.Count == 0)
-                    sets.Add(null);
-                sql = "UPDATE " + table + " SET " + string.Join(", ", sets.Select(s => s == null
-                          ? "xmin = xmin" : Quote(((DbPropertyExpression)s.Property).Property.Name) + " = " + Scalar(s.Value))) +
+                sql = "UPDATE " + table + " SET " + string.Join(", ", sets.Select(s => Quote(((DbPropertyExpression)s.Property).Property.Name) + " = " + Scalar(s.Value))) +
                       " WHERE " + Scalar(update.Predicate);
                 returning = update.Returning;
             }
