@@ -232,31 +232,13 @@ namespace Npgsql
                 case DbExpressionKind.LeftOuterJoin:
                     {
                         var join = (DbJoinExpression)e;
-                        Rel right;
-                        Scope previousRight;
-                        Scope left = Bind(join.Left, out rel, out previous);
-                        Scope rightScope = Bind(join.Right, out right, out previousRight);
-                        string kind = e.ExpressionKind == DbExpressionKind.InnerJoin ? " INNER JOIN " : " LEFT JOIN ";
-                        Rel result = Combine(new[] { Tuple.Create(join.Left.VariableName, left), Tuple.Create(join.Right.VariableName, rightScope) },
-                            " FROM (" + rel.Sql + ") AS " + left.Alias + kind + "(" + right.Sql + ") AS " + rightScope.Alias + " ON " + Scalar(join.JoinCondition));
-                        Unbind(join.Right.VariableName, previousRight);
-                        Unbind(join.Left.VariableName, previous);
-                        return result;
+                        return Pair(join.Left, join.Right, e.ExpressionKind == DbExpressionKind.InnerJoin ? " INNER JOIN " : " LEFT JOIN ", join.JoinCondition);
                     }
                 case DbExpressionKind.CrossApply:
                 case DbExpressionKind.OuterApply:
                     {
                         var apply = (DbApplyExpression)e;
-                        Rel applied;
-                        Scope previousApply;
-                        Scope input = Bind(apply.Input, out rel, out previous);
-                        Scope applyScope = Bind(apply.Apply, out applied, out previousApply);
-                        string kind = e.ExpressionKind == DbExpressionKind.CrossApply ? " INNER JOIN LATERAL " : " LEFT JOIN LATERAL ";
-                        Rel result = Combine(new[] { Tuple.Create(apply.Input.VariableName, input), Tuple.Create(apply.Apply.VariableName, applyScope) },
-                            " FROM (" + rel.Sql + ") AS " + input.Alias + kind + "(" + applied.Sql + ") AS " + applyScope.Alias + " ON TRUE");
-                        Unbind(apply.Apply.VariableName, previousApply);
-                        Unbind(apply.Input.VariableName, previous);
-                        return result;
+                        return Pair(apply.Input, apply.Apply, e.ExpressionKind == DbExpressionKind.CrossApply ? " INNER JOIN LATERAL " : " LEFT JOIN LATERAL ", null);
                     }
                 case DbExpressionKind.UnionAll:
                     {
@@ -275,11 +257,24 @@ namespace Npgsql
             }
         }
 
-        private Rel Combine(IEnumerable<Tuple<string, Scope>> inputs, string from)
+        /// <summary>
+        /// Joins two inputs, the second bound while the first is in scope (so an apply's input may
+        /// refer to the first); no condition means ON TRUE. The columns of each keep their paths
+        /// under its variable's name.
+        /// </summary>
+        private Rel Pair(DbExpressionBinding first, DbExpressionBinding second, string kind, DbExpression condition)
         {
-            var values = inputs.SelectMany(input => input.Item2.Cols.Select(c =>
-                Tuple.Create(Join(input.Item1, c.Path), input.Item2.Alias + "." + Name(c.Name), c.Type))).ToList();
-            return Select(values, from);
+            Rel firstRel, secondRel;
+            Scope previousFirst, previousSecond;
+            Scope firstScope = Bind(first, out firstRel, out previousFirst);
+            Scope secondScope = Bind(second, out secondRel, out previousSecond);
+            var values = new[] { Tuple.Create(first.VariableName, firstScope), Tuple.Create(second.VariableName, secondScope) }
+                .SelectMany(input => input.Item2.Cols.Select(c => Tuple.Create(Join(input.Item1, c.Path), input.Item2.Alias + "." + Name(c.Name), c.Type))).ToList();
+            Rel result = Select(values, " FROM (" + firstRel.Sql + ") AS " + firstScope.Alias + kind + "(" + secondRel.Sql + ") AS " +
+                                        secondScope.Alias + " ON " + (condition == null ? "TRUE" : Scalar(condition)));
+            Unbind(second.VariableName, previousSecond);
+            Unbind(first.VariableName, previousFirst);
+            return result;
         }
 
         #endregion
