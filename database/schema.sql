@@ -390,9 +390,11 @@ BEGIN
   IF NOT FOUND THEN RETURN; END IF;
   IF coalesce(vTemplate.DatasetSqlScript, '') <> '' THEN
     EXECUTE 'SELECT row_to_json(d) FROM (' || vTemplate.DatasetSqlScript || ') d LIMIT 1' INTO vRow USING $1, $2;
-    FOR vField IN SELECT * FROM json_each_text(vRow) LOOP
-      vTemplate.Subject := replace(vTemplate.Subject, '[[' || vField.key || ']]', coalesce(vField.value, ''));
-      vTemplate.Message := replace(vTemplate.Message, '[[' || vField.key || ']]', coalesce(vField.value, ''));
+    -- As on SQL Server, a placeholder matches its column whatever the case; the value goes in as held.
+    FOR vField IN SELECT '\[\[' || regexp_replace(key, '\W', '\\\&', 'g') || '\]\]' AS key,
+        replace(coalesce(value, ''), '\', '\\') AS value FROM json_each_text(vRow) LOOP
+      vTemplate.Subject := regexp_replace(vTemplate.Subject, vField.key, vField.value, 'gi');
+      vTemplate.Message := regexp_replace(vTemplate.Message, vField.key, vField.value, 'gi');
     END LOOP;
   END IF;
   RETURN NEXT vTemplate;

@@ -100,16 +100,16 @@ namespace Lannera.Afx.Tests
         public void MessageTemplateTesters()
         {
             string userName;
-            long userID = Db.NewUser(out userName, "Tester ");
+            long userID = Db.NewUser(out userName, @"Tester \& ");
             long templateID = (int)Db.Scalar("INSERT INTO Crm.MessageTemplates (Description, Subject, Message, DatasetSqlScript, RecipientSqlScript) " +
-                "VALUES ('t', 'For [[knownas]]', 'Dear [[knownas]] of entity [[entity]]', " +
+                "VALUES ('t', 'For [[knownas]]', 'Dear [[KnownAs]] of entity [[entity]]', " +
                 "'SELECT KnownAs, $1 AS Entity FROM Security.Users WHERE UserID = $2', " +
                 "'SELECT Email FROM Security.Users WHERE UserID = ' || @p0 || ' OR UserID = 1 ORDER BY UserID') RETURNING MessageTemplateID", userID);
             var crm = new AfxAdminCrmDatabase();
 
             var filled = crm.MessageTemplateHtmlTester(4, userID, templateID);
-            Assert.Equal("For Tester " + userName, filled.Subject);
-            Assert.Equal("Dear Tester " + userName + " of entity 4", filled.Message);
+            Assert.Equal(@"For Tester \& " + userName, filled.Subject);
+            Assert.Equal(@"Dear Tester \& " + userName + " of entity 4", filled.Message);
             Assert.Null(new AfxAdminCrmDatabase().MessageTemplateHtmlTester(4, userID, templateID + 1000));
 
             var rows = crm.MessageTemplateSqlTester(templateID).ToList();

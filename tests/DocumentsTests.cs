@@ -247,6 +247,8 @@ namespace Lannera.Afx.Tests
                 Assert.Equal(new[] { "Name", "Age", "Ann", "40" }, new[] { "A1", "B1", "A2", "B3" }.Select(text));
                 Assert.Equal(new uint[] { 1, 2, 3 }, sheet.Descendants<Row>().Select(r => r.Elements<Cell>().First().StyleIndex.Value));
                 Assert.Empty(sheet.Descendants<Column>());
+                Assert.Equal(Db.Scalar("SELECT Value FROM System.Settings WHERE Name = 'ExcelExportHeaderBG'"),
+                    workbook.WorkbookStylesPart.Stylesheet.Fills.Elements<Fill>().ElementAt(2).PatternFill.ForegroundColor.Rgb.Value);
             });
         }
     }

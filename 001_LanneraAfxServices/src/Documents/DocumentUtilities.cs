@@ -548,7 +548,7 @@ namespace Lannera.Afx.Services.Documents
             Fills fills = new Fills() { Count = 5 };  //if we are including alt rows we need to make this a 5
             Fill fillDefault = new Fill(new PatternFill() { PatternType = PatternValues.None });
             Fill fillLightGray = new Fill(new PatternFill() { PatternType = PatternValues.Gray125 });
-            Fill headerFill = new Fill(new PatternFill { PatternType = PatternValues.Solid, ForegroundColor = new ForegroundColor { Rgb = _database.GetSysSetting("ExcelExportHeaderFG") }, BackgroundColor = new BackgroundColor { Indexed = 64 } });
+            Fill headerFill = new Fill(new PatternFill { PatternType = PatternValues.Solid, ForegroundColor = new ForegroundColor { Rgb = _database.GetSysSetting("ExcelExportHeaderBG") }, BackgroundColor = new BackgroundColor { Indexed = 64 } });
             Fill rowFill = new Fill(new PatternFill { PatternType = PatternValues.Solid, ForegroundColor = new ForegroundColor { Rgb = _database.GetSysSetting("ExcelExportRowBG") }, BackgroundColor = new BackgroundColor { Indexed = 64 } });
             Fill rowAlt = new Fill(new PatternFill { PatternType = PatternValues.Solid, ForegroundColor = new ForegroundColor { Rgb = _database.GetSysSetting("ExcelExportRowAlt") }, BackgroundColor = new BackgroundColor { Indexed = 64 } });
             fills.Append(fillDefault);
