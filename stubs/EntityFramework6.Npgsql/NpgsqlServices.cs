@@ -97,29 +97,26 @@ namespace Npgsql
         public override TypeUsage GetEdmType(TypeUsage storeType)
         {
             var kind = ((PrimitiveType)storeType.EdmType).PrimitiveTypeKind;
-            var edmType = PrimitiveType.GetEdmPrimitiveType(kind);
-            switch (kind)
-            {
-                case PrimitiveTypeKind.String: return TypeUsage.CreateStringTypeUsage(edmType, true, false);
-                case PrimitiveTypeKind.Binary: return TypeUsage.CreateBinaryTypeUsage(edmType, false);
-                case PrimitiveTypeKind.DateTime: return TypeUsage.CreateDateTimeTypeUsage(edmType, null);
-                case PrimitiveTypeKind.Decimal: return TypeUsage.CreateDecimalTypeUsage(edmType);
-                default: return TypeUsage.CreateDefaultTypeUsage(edmType);
-            }
+            return UsageOf(kind, PrimitiveType.GetEdmPrimitiveType(kind));
         }
 
         public override TypeUsage GetStoreType(TypeUsage edmType)
         {
             var kind = ((PrimitiveType)edmType.EdmType).PrimitiveTypeKind;
             var name = kind == PrimitiveTypeKind.Byte ? "tinyint" : SqlTypeOf(kind);
-            var storeType = GetStoreTypes().First(t => t.Name == name);
+            return UsageOf(kind, GetStoreTypes().First(t => t.Name == name));
+        }
+
+        /// <summary>The usage of the type, with the facets that a value of this kind takes.</summary>
+        private static TypeUsage UsageOf(PrimitiveTypeKind kind, PrimitiveType type)
+        {
             switch (kind)
             {
-                case PrimitiveTypeKind.String: return TypeUsage.CreateStringTypeUsage(storeType, true, false);
-                case PrimitiveTypeKind.Binary: return TypeUsage.CreateBinaryTypeUsage(storeType, false);
-                case PrimitiveTypeKind.DateTime: return TypeUsage.CreateDateTimeTypeUsage(storeType, null);
-                case PrimitiveTypeKind.Decimal: return TypeUsage.CreateDecimalTypeUsage(storeType);
-                default: return TypeUsage.CreateDefaultTypeUsage(storeType);
+                case PrimitiveTypeKind.String: return TypeUsage.CreateStringTypeUsage(type, true, false);
+                case PrimitiveTypeKind.Binary: return TypeUsage.CreateBinaryTypeUsage(type, false);
+                case PrimitiveTypeKind.DateTime: return TypeUsage.CreateDateTimeTypeUsage(type, null);
+                case PrimitiveTypeKind.Decimal: return TypeUsage.CreateDecimalTypeUsage(type);
+                default: return TypeUsage.CreateDefaultTypeUsage(type);
             }
         }
 

@@ -162,11 +162,6 @@ namespace Npgsql
             else _scopes[variableName] = previous;
         }
 
-        private static List<Col> Copy(IEnumerable<Col> cols)
-        {
-            return cols.Select(c => new Col { Path = c.Path, Name = c.Name, Type = c.Type }).ToList();
-        }
-
         private Rel Select(List<Tuple<string, string, TypeUsage>> values, string from)
         {
             var cols = values.Select(v => new Col { Path = v.Item1, Name = Fresh("c"), Type = v.Item3 }).ToList();
@@ -196,7 +191,7 @@ namespace Npgsql
                         Scope scope = Bind(filter.Input, out rel, out previous);
                         string sql = "SELECT * FROM (" + rel.Sql + ") AS " + scope.Alias + " WHERE " + Scalar(filter.Predicate);
                         Unbind(filter.Input.VariableName, previous);
-                        return new Rel { Sql = sql, Cols = Copy(rel.Cols) };
+                        return new Rel { Sql = sql, Cols = rel.Cols };
                     }
                 case DbExpressionKind.Project:
                     {
@@ -220,13 +215,13 @@ namespace Npgsql
                         if (skip != null)
                             sql += " OFFSET " + Scalar(skip.Count);
                         Unbind(input.VariableName, previous);
-                        return new Rel { Sql = sql, Cols = Copy(rel.Cols) };
+                        return new Rel { Sql = sql, Cols = rel.Cols };
                     }
                 case DbExpressionKind.Limit:
                     {
                         var limit = (DbLimitExpression)e;
                         rel = Relation(limit.Argument);
-                        return new Rel { Sql = "SELECT * FROM (" + rel.Sql + ") AS " + Name(Fresh("t")) + " LIMIT " + Scalar(limit.Limit), Cols = Copy(rel.Cols) };
+                        return new Rel { Sql = "SELECT * FROM (" + rel.Sql + ") AS " + Name(Fresh("t")) + " LIMIT " + Scalar(limit.Limit), Cols = rel.Cols };
                     }
                 case DbExpressionKind.InnerJoin:
                 case DbExpressionKind.LeftOuterJoin:
@@ -245,12 +240,10 @@ namespace Npgsql
                         var union = (DbUnionAllExpression)e;
                         Rel left = Relation(union.Left);
                         Rel right = Relation(union.Right);
-                        var cols = left.Cols.Select(c => new Col { Path = c.Path, Name = Fresh("c"), Type = c.Type }).ToList();
-                        string sql = "SELECT " + string.Join(", ", left.Cols.Select((c, i) => Name(c.Name) + " AS " + Name(cols[i].Name))) +
-                                     " FROM (" + left.Sql + ") AS " + Name(Fresh("t")) + " UNION ALL SELECT " +
-                                     string.Join(", ", left.Cols.Select(c => Name(right.Cols.First(r => r.Path == c.Path).Name))) +
-                                     " FROM (" + right.Sql + ") AS " + Name(Fresh("t"));
-                        return new Rel { Sql = sql, Cols = cols };
+                        var values = left.Cols.Select(c => Tuple.Create(c.Path, Name(c.Name), c.Type)).ToList();
+                        return Select(values, " FROM (" + left.Sql + ") AS " + Name(Fresh("t")) + " UNION ALL SELECT " +
+                                              string.Join(", ", left.Cols.Select(c => Name(right.Cols.First(r => r.Path == c.Path).Name))) +
+                                              " FROM (" + right.Sql + ") AS " + Name(Fresh("t")));
                     }
                 default:
                     throw new NotSupportedException("Expression kind " + e.ExpressionKind + " is not supported.");
