@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Web;
 using Lannera.Afx.Services.Comments;
 using Xunit;
 
@@ -42,6 +43,11 @@ namespace Lannera.Afx.Tests
             Assert.Equal(-1, created.Key);
             Assert.Equal("Unknown error occured", created.Value);
             Assert.Equal("Unknown error occured", comments.Update(1, "Nobody"));
+
+            HttpContext.Current = null;
+            Assert.Equal(-1, comments.Create(3, Db.NewItem(), "Nobody").Key);
+            Assert.NotEqual("", comments.Update(1, "Nobody"));
+            Assert.NotEqual("", comments.Delete(1));
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Web;
 using Lannera.Afx.Services.Queries;
 using Xunit;
 
@@ -46,6 +47,12 @@ namespace Lannera.Afx.Tests
 
             Assert.Equal(-1, queries.Create(1, 1, 7, 1, 2, 1, DateTime.Today, "x", null, null).Key);
             Assert.Equal("Unknown error occured", queries.UpdateStatus(1, 2));
+
+            HttpContext.Current = null;
+            Assert.Equal(-1, queries.Create(1, 1, 7, 1, 2, 1, DateTime.Today, "x", null, null).Key);
+            Assert.NotEqual("", queries.Update(1, 1, 1, null, null, null, "x", null, null));
+            Assert.NotEqual("", queries.UpdateStatus(1, 2));
+            Assert.NotEqual("", queries.Delete(1));
         }
 
         [Fact]

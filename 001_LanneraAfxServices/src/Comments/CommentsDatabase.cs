@@ -65,9 +65,9 @@ namespace Lannera.Afx.Services.Comments
                 }
                 catch (Exception ex)
                 {
-                    // The inner exception carries the database message rather than the Entity
-                    // Framework wrapper text.
-                    result = new KeyValuePair<long, string>(-1, ex.InnerException.Message);
+                    // The inner exception, where there is one, carries the database message rather
+                    // than the Entity Framework wrapper text.
+                    result = new KeyValuePair<long, string>(-1, (ex.InnerException ?? ex).Message);
                 }
                 #endregion
             return result;
@@ -96,7 +96,7 @@ namespace Lannera.Afx.Services.Comments
             }
             catch (Exception ex)
             {
-                result = ex.InnerException.Message;
+                result = (ex.InnerException ?? ex).Message;
             }
             #endregion
             return result;
@@ -124,7 +124,7 @@ namespace Lannera.Afx.Services.Comments
             }
             catch (Exception ex)
             {
-                result = ex.InnerException.Message;
+                result = (ex.InnerException ?? ex).Message;
             }
             #endregion
             return result;

@@ -58,8 +58,8 @@ namespace Lannera.Afx.Services.Queries
             catch (Exception ex)
             {
                 // Failures are returned in the result rather than thrown. The message is taken
-                // from the inner exception.
-                result = new KeyValuePair<long, string>(-1, ex.InnerException.Message);
+                // from the inner exception where there is one.
+                result = new KeyValuePair<long, string>(-1, (ex.InnerException ?? ex).Message);
             }
 
             return result;
@@ -80,7 +80,7 @@ namespace Lannera.Afx.Services.Queries
             }
             catch (Exception ex)
             {
-                result = ex.InnerException.Message;
+                result = (ex.InnerException ?? ex).Message;
             }
 
             return result;
@@ -100,7 +100,7 @@ namespace Lannera.Afx.Services.Queries
             }
             catch (Exception ex)
             {
-                result = ex.InnerException.Message;
+                result = (ex.InnerException ?? ex).Message;
             }
 
             return result;
@@ -120,7 +120,7 @@ namespace Lannera.Afx.Services.Queries
             }
             catch (Exception ex)
             {
-                result = ex.InnerException.Message;
+                result = (ex.InnerException ?? ex).Message;
             }
 
             return result;
