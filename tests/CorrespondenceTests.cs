@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Web.Script.Serialization;
 using Lannera.Afx.Services.Correspondence;
 using Xunit;
 
@@ -25,6 +26,7 @@ namespace Lannera.Afx.Tests
             Assert.Equal("Hello", message.Subject);
             Assert.Equal("Email", message.MessageType.Description);
             Assert.Equal(userID, message.UserCreatedBy.UserID);
+            Assert.DoesNotContain("FingerprintTemplate", new JavaScriptSerializer().Serialize(message));
             Assert.Equal(userName + "@example.com", message.Sender);
             var messages = correspondence.GetMessages(5, itemID).ToList();
             Assert.Equal(new[] { "Email", "Sms" }, messages.Select(m => m.MessageType.Description));

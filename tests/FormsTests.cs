@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Web.Script.Serialization;
 using Lannera.Afx.Services.Forms;
 using Lannera.Afx.Services.Forms.Entities;
 using Xunit;
@@ -76,6 +77,13 @@ namespace Lannera.Afx.Tests
             Assert.Equal("Home page", link.Title);
             Assert.False(link.OpenInNewWindow);
             Assert.Equal(userID, link.UserCreatedBy.UserID);
+            // Proxies override the navigation properties without their ScriptIgnore, so a page serializes plain entities.
+            var plain = new FormsDatabase();
+            plain.Context.Configuration.ProxyCreationEnabled = false;
+            string json = new JavaScriptSerializer().Serialize(plain.GetHyperlink(first.Key));
+            Assert.Contains(userName, json);
+            Assert.DoesNotContain("PasswordHash", json);
+            Assert.DoesNotContain("FingerprintTemplate", json);
             Assert.Equal(2, new FormsDatabase().GetHyperlink(second.Key).OrderBy);
 
             Assert.Equal("", forms.DeleteHyperLink(first.Key));
@@ -109,6 +117,7 @@ namespace Lannera.Afx.Tests
             var template = forms.GetActiveFormTemplate(formID);
             Assert.Equal(templateID, template.FormTemplateID);
             Assert.Equal("Claim", template.Form.Title);
+            Assert.Null(forms.GetActiveFormTemplate(Insert("INSERT INTO Form.Forms (Title) VALUES ('Draft') RETURNING FormID")));
             Assert.Equal(new[] { "First", "Second" }, template.FormTemplateSections.Select(s => s.Title));
             Assert.Equal(new[] { "a", "b" }, template.FormTemplateSections.First().FormTemplateSectionFields.Select(f => f.FieldName));
             Assert.Equal("Urgent", forms.GetFormTag(tagID).Title);

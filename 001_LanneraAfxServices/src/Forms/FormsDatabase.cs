@@ -192,8 +192,9 @@ namespace Lannera.Afx.Services.Forms
                     .FirstOrDefault()
                     ;
 
-            // Sections and fields are sorted in memory because Include gives no ordering; this
-            // throws if no template matched, since FirstOrDefault returns null.
+            if (formTemplate == null) return null;
+
+            // Sections and fields are sorted in memory because Include gives no ordering.
             formTemplate.FormTemplateSections = formTemplate.FormTemplateSections.OrderBy(a=>a.OrderBy).ToList();
             foreach (var section in formTemplate.FormTemplateSections)
             {

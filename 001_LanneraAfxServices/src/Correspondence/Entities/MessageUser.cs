@@ -56,6 +56,7 @@ namespace Lannera.Afx.Services.Correspondence.Entities
         [ScriptIgnore]
         internal DateTime UpdatedDate { get; set; }
 
+        [ScriptIgnore]
         public byte[] FingerprintTemplate { get; set; }
     }
 }

@@ -24,7 +24,8 @@ namespace Lannera.Afx.Services.Forms.Entities
         public bool IsCancelled { get; set; }
     
         /// <summary>
-        /// Not marked ScriptIgnore, so serializing a link also writes both user rows in full.
+        /// Not marked ScriptIgnore, so serializing a link also writes both user rows, less the
+        /// password and fingerprint values that HyperLinkUser keeps out.
         /// </summary>
         public virtual HyperLinkUser UserCreatedBy { get; set; }
         public virtual HyperLinkUser UserUpdatedBy { get; set; }

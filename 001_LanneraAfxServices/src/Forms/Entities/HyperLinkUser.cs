@@ -33,17 +33,25 @@ namespace Lannera.Afx.Services.Forms.Entities
         public string Cell { get; set; }
         public bool IsPasswordExpired { get; set; }
         public System.DateTime PasswordDate { get; set; }
+        [ScriptIgnore]
         public string PasswordHash { get; set; }
+        [ScriptIgnore]
         public string PasswordSalt { get; set; }
+        [ScriptIgnore]
         public string PasswordChallenge { get; set; }
+        [ScriptIgnore]
         public string PasswordQuestion { get; set; }
+        [ScriptIgnore]
         public string PasswordAnswerHash { get; set; }
+        [ScriptIgnore]
         public string PasswordAnswerSalt { get; set; }
+        [ScriptIgnore]
         public string PasswordAnswerChallenge { get; set; }
         public long CreatedByID { get; set; }
         public System.DateTime CreatedDate { get; set; }
         public long UpdatedByID { get; set; }
         public System.DateTime UpdatedDate { get; set; }
+        [ScriptIgnore]
         public byte[] FingerprintTemplate { get; set; }
     
         /// <summary>
