@@ -1,3 +1,5 @@
+using System;
+using System.Net;
 using Lannera.Afx.Services.Documents;
 using Xunit;
 
@@ -14,6 +16,17 @@ namespace Lannera.Afx.Tests
             Assert.Equal(bytes, DocumentUtilities.HexStringToByteArray("003cff7A"));
             Assert.Null(DocumentUtilities.ByteArrayToHexString(null));
             Assert.Null(DocumentUtilities.ByteArrayToHexString(new byte[0]));
+        }
+
+        [Fact]
+        public void ConvertToPdfRefusesOnlyAnEmptyPlainCredential()
+        {
+            var utilities = new DocumentUtilities();
+            var uri = new Uri("http://localhost:1/letter.docx");
+
+            Assert.Equal("Network credentials not provided.", Assert.Throws<Exception>(() => utilities.ConvertToPdf(false, uri, new NetworkCredential())).Message);
+            // Any other credentials go on to the download, which finds nothing listening here.
+            Assert.Throws<WebException>(() => utilities.ConvertToPdf(false, uri, new CredentialCache()));
         }
     }
 }

@@ -784,7 +784,7 @@ namespace Lannera.Afx.Services.Documents
                 CreateConverterInstance(isExtendPrintJob);
                 string[] exten = inputPath.Split('.');
                 string val2 = exten.LastOrDefault();
-                outputPath = inputPath.Replace(val2, "pdf");
+                outputPath = inputPath.Substring(0, inputPath.Length - val2.Length) + "pdf";
 
                 if (isExtendPrintJob) {
                     _extPrinterJob.PrintOut(inputPath, outputPath);
@@ -810,7 +810,7 @@ namespace Lannera.Afx.Services.Documents
             // any query text.
             string[] exten = fileUri.ToString().Split('.');
             string val2 = exten.LastOrDefault();
-            if (networkCredentials.GetType() != typeof(NetworkCredential) && ((NetworkCredential)networkCredentials).UserName == null && ((NetworkCredential)networkCredentials).Password == null && ((NetworkCredential)networkCredentials).Domain == null)
+            if (networkCredentials.GetType() == typeof(NetworkCredential) && string.IsNullOrEmpty(((NetworkCredential)networkCredentials).UserName) && string.IsNullOrEmpty(((NetworkCredential)networkCredentials).Password) && string.IsNullOrEmpty(((NetworkCredential)networkCredentials).Domain))
                 throw new Exception("Network credentials not provided.");
 
             var webClient = new System.Net.WebClient {Credentials = networkCredentials};
@@ -1336,7 +1336,7 @@ namespace Lannera.Afx.Services.Documents
 
         private static bool HasTrackedRevisions(WordprocessingDocument doc) {
             // Check for w:trackRevisions element in DocumentSettingsPart.
-            if (PartHasTrackedRevisions(doc.MainDocumentPart.DocumentSettingsPart)) {
+            if (doc.MainDocumentPart.DocumentSettingsPart != null && PartHasTrackedRevisions(doc.MainDocumentPart.DocumentSettingsPart)) {
                 return true;
             }
             // Check MainDocumentPart.
