@@ -48,9 +48,9 @@ namespace Lannera.Afx.Services.Integration
             this._dataSourceCommand = this._connection.CreateCommand();
             this._dataSourceCommand.CommandText = PrGetDataSource;
 
-            this._cacheEnabledCommand.CommandType = CommandType.StoredProcedure;
-            this._dataSourcesCommand.CommandType = CommandType.StoredProcedure;
-            this._dataSourceCommand.CommandType = CommandType.StoredProcedure;
+            this._cacheEnabledCommand.CommandType = System.Data.CommandType.StoredProcedure;
+            this._dataSourcesCommand.CommandType = System.Data.CommandType.StoredProcedure;
+            this._dataSourceCommand.CommandType = System.Data.CommandType.StoredProcedure;
 
             this._dataSourceNameParameter = this._dataSourceCommand.Parameters.Add("@DataSourceName", SqlDbType.VarChar, 50);
 
