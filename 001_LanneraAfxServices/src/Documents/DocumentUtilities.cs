@@ -80,7 +80,7 @@ namespace Lannera.Afx.Services.Documents
                 // Any failure, such as a missing colWidth attribute or a value that is not
                 // numeric, falls back to the database default width. Column indexes are one-based.
                 try {
-                    SetColumnWidth(worksheetPart.Worksheet, Convert.ToUInt32(i + 1), Convert.ToDouble((string)data.FirstChild.ChildNodes[0].ChildNodes[i].Attributes["colWidth"].Value));
+                    SetColumnWidth(worksheetPart.Worksheet, Convert.ToUInt32(i + 1), Convert.ToDouble(data.FirstChild.ChildNodes[0].ChildNodes[i].Attributes["colWidth"].Value));
                 }
                 catch (Exception) {
                     //in the case that the colWidth is not in the xml
@@ -109,7 +109,7 @@ namespace Lannera.Afx.Services.Documents
                 // one.
                 try {
                     //pass rowHeight from xml
-                    InsertCellInWorksheetV3(colRef, rowCnt, cellValue, rowType, worksheetPart, shareStringPart, (Int32)rowType, (string)data.FirstChild.ChildNodes[0].Attributes["rowHeight"].Value);
+                    InsertCellInWorksheetV3(colRef, rowCnt, cellValue, rowType, worksheetPart, shareStringPart, (Int32)rowType, data.FirstChild.ChildNodes[0].Attributes["rowHeight"].Value);
                 } catch (Exception) {
                     //if no rowHeight in xml pass default value from db
                     InsertCellInWorksheetV3(colRef, rowCnt, cellValue, rowType, worksheetPart, shareStringPart, (Int32)rowType, _database.GetSysSetting("ExcelExportRowHeight"));
@@ -159,17 +159,17 @@ namespace Lannera.Afx.Services.Documents
         /// </summary>
         internal string IncrementColRefV3(string lastRef) {            
             var arr = lastRef.ToUpperInvariant().ToCharArray();
-            int num = 0;
+            int columnNumber = 0;
             foreach (var c in arr) {
-                num *= 26;
-                num += (c - 'A' + 1);
+                columnNumber *= 26;
+                columnNumber += (c - 'A' + 1);
             }
-            num++;
+            columnNumber++;
             var colRef = string.Empty;
-            while (num > 0) {
-                var mod = (num - 1) % 26;
+            while (columnNumber > 0) {
+                var mod = (columnNumber - 1) % 26;
                 colRef = Convert.ToChar('A' + mod) + colRef;
-                num = (num - mod) / 26;
+                columnNumber = (columnNumber - mod) / 26;
             }
             return colRef;
         }
@@ -448,17 +448,17 @@ namespace Lannera.Afx.Services.Documents
 
         internal string IncrementColRef(string lastRef) {
             var arr = lastRef.ToUpperInvariant().ToCharArray();
-            int num = 0;
+            int columnNumber = 0;
             foreach (var c in arr) {
-                num *= 26;
-                num += (c - 'A' + 1);
+                columnNumber *= 26;
+                columnNumber += (c - 'A' + 1);
             }
-            num++;
+            columnNumber++;
             var colRef = string.Empty;
-            while (num > 0) {
-                var mod = (num - 1) % 26;
+            while (columnNumber > 0) {
+                var mod = (columnNumber - 1) % 26;
                 colRef = Convert.ToChar('A' + mod) + colRef;
-                num = (num - mod) / 26;
+                columnNumber = (columnNumber - mod) / 26;
             }
             return colRef;
         }
@@ -690,10 +690,10 @@ namespace Lannera.Afx.Services.Documents
         /// character is ignored. A non-hex pair throws FormatException from int.Parse.
         /// </summary>
         public static byte[] HexStringToByteArray(string s) {
-            var numArray = new byte[s.Length/2];
-            for (var index = 0; index < numArray.Length; ++index)
-                numArray[index] = (byte) int.Parse(s.Substring(2*index, 2), NumberStyles.HexNumber);
-            return numArray;
+            var bytes = new byte[s.Length/2];
+            for (var index = 0; index < bytes.Length; ++index)
+                bytes[index] = (byte) int.Parse(s.Substring(2*index, 2), NumberStyles.HexNumber);
+            return bytes;
         }
 
         /// <summary>
@@ -703,16 +703,16 @@ namespace Lannera.Afx.Services.Documents
         public static string ByteArrayToHexString(byte[] buffer) {
             if (buffer == null || buffer.Length == 0) return null;
 
-            byte num = 0;
+            byte nibble = 0;
             var offset = 0;
             var stringBuilder = new StringBuilder(buffer.Length*2);
             while (offset < buffer.Length) {
-                num = (byte) (buffer[offset] & 240);
-                num = (byte) (num >> 4);
-                num &= 15;
-                stringBuilder.Append("0123456789ABCDEF"[num]);
-                num = (byte) (buffer[offset] & 15);
-                stringBuilder.Append("0123456789ABCDEF"[num]);
+                nibble = (byte) (buffer[offset] & 240);
+                nibble = (byte) (nibble >> 4);
+                nibble &= 15;
+                stringBuilder.Append("0123456789ABCDEF"[nibble]);
+                nibble = (byte) (buffer[offset] & 15);
+                stringBuilder.Append("0123456789ABCDEF"[nibble]);
                 ++offset;
             }
 
@@ -782,9 +782,9 @@ namespace Lannera.Afx.Services.Documents
             outputPath = "";
             try {
                 CreateConverterInstance(isExtendPrintJob);
-                string[] exten = inputPath.Split('.');
-                string val2 = exten.LastOrDefault();
-                outputPath = inputPath.Substring(0, inputPath.Length - val2.Length) + "pdf";
+                string[] pathParts = inputPath.Split('.');
+                string fileExtension = pathParts.LastOrDefault();
+                outputPath = inputPath.Substring(0, inputPath.Length - fileExtension.Length) + "pdf";
 
                 if (isExtendPrintJob) {
                     _extPrinterJob.PrintOut(inputPath, outputPath);
@@ -808,8 +808,8 @@ namespace Lannera.Afx.Services.Documents
             byte[] returnArray = null;
             // The extension is whatever follows the last '.' in the whole URI string, including
             // any query text.
-            string[] exten = fileUri.ToString().Split('.');
-            string val2 = exten.LastOrDefault();
+            string[] uriParts = fileUri.ToString().Split('.');
+            string fileExtension = uriParts.LastOrDefault();
             if (networkCredentials.GetType() == typeof(NetworkCredential) && string.IsNullOrEmpty(((NetworkCredential)networkCredentials).UserName) && string.IsNullOrEmpty(((NetworkCredential)networkCredentials).Password) && string.IsNullOrEmpty(((NetworkCredential)networkCredentials).Domain))
                 throw new Exception("Network credentials not provided.");
 
@@ -823,12 +823,12 @@ namespace Lannera.Afx.Services.Documents
                     CreateConverterInstance(isExtendPrintJob);
                     // PDF and the listed image types are returned as downloaded. The test is a
                     // substring match, so "tif" is not in the list and is sent to the converter.
-                    bool needsConversion = val2.ToLower().IndexOf("pdf") == -1 && val2.ToLower().IndexOf("gif") == -1 && val2.ToLower().IndexOf("jpg") == -1 && val2.ToLower().IndexOf("jpeg") == -1 && val2.ToLower().IndexOf("tiff") == -1;
+                    bool needsConversion = fileExtension.ToLower().IndexOf("pdf") == -1 && fileExtension.ToLower().IndexOf("gif") == -1 && fileExtension.ToLower().IndexOf("jpg") == -1 && fileExtension.ToLower().IndexOf("jpeg") == -1 && fileExtension.ToLower().IndexOf("tiff") == -1;
                     if (isExtendPrintJob) {
-                        returnArray = (needsConversion) ? _extPrinterJob.PrintOut3(fileBytes, val2) : fileBytes;
+                        returnArray = (needsConversion) ? _extPrinterJob.PrintOut3(fileBytes, fileExtension) : fileBytes;
                     }
                     else {
-                        returnArray = (needsConversion) ? _printerJob.PrintOut3(fileBytes, val2) : fileBytes;
+                        returnArray = (needsConversion) ? _printerJob.PrintOut3(fileBytes, fileExtension) : fileBytes;
                     }
                 }
                 catch (COMException e) {
