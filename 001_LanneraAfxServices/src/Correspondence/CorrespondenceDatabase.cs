@@ -46,7 +46,7 @@ namespace Lannera.Afx.Services.Correspondence
         {
             try
             {
-                long? id = base.Context.Pr_MessageCreate((int?)entityID, (long?)itemID, (byte?)messageTypeID, recipients, cc, bcc, subject, message, isHtml, this.UserName).SingleOrDefault();
+                long? id = base.Context.Pr_MessageCreate(entityID, itemID, messageTypeID, recipients, cc, bcc, subject, message, isHtml, this.UserName).SingleOrDefault();
 
                 return id.HasValue
                     ? new KeyValuePair<long, string>(id.Value, id.Value != -1 ? string.Empty : "Unknown error occured")
@@ -72,8 +72,8 @@ namespace Lannera.Afx.Services.Correspondence
         {
             try
             {
-                bool? id = base.Context.Pr_MessageUpdate((long?)messageID, recipients, cc, bcc, subject, message, this.UserName).SingleOrDefault();
-                return id.HasValue ? (id.Value ? string.Empty : "Unknown error occured") : "Unknown error occured";
+                bool? ok = base.Context.Pr_MessageUpdate(messageID, recipients, cc, bcc, subject, message, this.UserName).SingleOrDefault();
+                return ok.HasValue ? (ok.Value ? string.Empty : "Unknown error occured") : "Unknown error occured";
             }
             catch (Exception ex)
             {
@@ -90,8 +90,8 @@ namespace Lannera.Afx.Services.Correspondence
         {
             try
             {
-                bool? id = base.Context.Pr_MessageDelete((long?)messageID, this.UserName).SingleOrDefault();
-                return id.HasValue ? (id.Value ? string.Empty : "Unknown error occured") : "Unknown error occured";
+                bool? ok = base.Context.Pr_MessageDelete(messageID, this.UserName).SingleOrDefault();
+                return ok.HasValue ? (ok.Value ? string.Empty : "Unknown error occured") : "Unknown error occured";
             }
             catch (Exception ex)
             {
@@ -181,7 +181,7 @@ namespace Lannera.Afx.Services.Correspondence
         /// <param name="ext">the extension of the file</param>
         public void CreateAttachment(long messageID, long createdByID, byte[] content, string mimeType, long size, string name, string ext)
         {
-            base.Context.Pr_MessageCreateAttachment((long?)messageID, createdByID, content, mimeType, size, name, ext);
+            base.Context.Pr_MessageCreateAttachment(messageID, createdByID, content, mimeType, size, name, ext);
         }
         #endregion
     }

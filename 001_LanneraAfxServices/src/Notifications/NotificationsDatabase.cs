@@ -37,7 +37,7 @@ namespace Lannera.Afx.Services.Notifications
         {
             try
             {
-                long? id = base.Context.Pr_NotificationCreate((long?)userID, (int?)entityID, (long?)itemID, (short?)notificationCategoryID, notification, this.UserName).SingleOrDefault();
+                long? id = base.Context.Pr_NotificationCreate(userID, entityID, itemID, notificationCategoryID, notification, this.UserName).SingleOrDefault();
 
                 return id.HasValue
                     ? new KeyValuePair<long, string>(id.Value, id.Value != -1 ? string.Empty : "Unknown error occured")
