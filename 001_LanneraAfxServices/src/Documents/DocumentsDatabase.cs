@@ -123,17 +123,17 @@ namespace Lannera.Afx.Services.Documents
 
 
             DocumentStoreLocation documentStoreLocation = doc.DocumentStoreLocation;
-            // Type 1 is taken as the SharePoint store, whose folders are named from the item ID,
-            // so the folder must be renamed to follow it.
-            if (documentStoreLocation.DocumentStoreTypeID == 1)
+            // A SharePoint store names its folders from the item ID, so the folder must be renamed
+            // to follow it.
+            if ((DocumentStoreTypeEnum)documentStoreLocation.DocumentStoreTypeID == DocumentStoreTypeEnum.SharePoint2010)
             {
                 DocumentEntity documentEntity = GetDocumentEntity(entityID);
                 string fileOldFolder = GetFolderName(documentEntity, oldItemID);
                 string fileNewFolder = GetFolderName(documentEntity, newItemID);
 
-                // Auth type 1 uses the default credentials; any other value uses the stored user,
+                // Anonymous uses the default credentials; any other auth type uses the stored user,
                 // password and domain.
-                using (SPListService service = (documentStoreLocation.AuthTypeID == 1) ? new SPListService() : new SPListService(new NetworkCredential(documentStoreLocation.AuthUser, documentStoreLocation.AuthPassword, documentStoreLocation.AuthDomain)))
+                using (SPListService service = ((LocationAuthTypeEnum)documentStoreLocation.AuthTypeID == LocationAuthTypeEnum.Anonymous) ? new SPListService() : new SPListService(new NetworkCredential(documentStoreLocation.AuthUser, documentStoreLocation.AuthPassword, documentStoreLocation.AuthDomain)))
                     service.RenameFolder(documentStoreLocation.ConnectionString, fileOldFolder, fileNewFolder);
             }
 
@@ -270,7 +270,7 @@ namespace Lannera.Afx.Services.Documents
                     case DocumentStoreTypeEnum.SharePoint2010:
 
                         // The "Uploaded By" metadata is added only when a user name is given.
-                        using (SPListService service = (documentStoreLocation.AuthTypeID == 1) ? new SPListService() : new SPListService(new NetworkCredential(documentStoreLocation.AuthUser, documentStoreLocation.AuthPassword, documentStoreLocation.AuthDomain)))
+                        using (SPListService service = ((LocationAuthTypeEnum)documentStoreLocation.AuthTypeID == LocationAuthTypeEnum.Anonymous) ? new SPListService() : new SPListService(new NetworkCredential(documentStoreLocation.AuthUser, documentStoreLocation.AuthPassword, documentStoreLocation.AuthDomain)))
                         {
                             if (!string.IsNullOrWhiteSpace(uploadedByUserName))
                                 service.Upload(documentStoreLocation.ConnectionString, GetFolderName(doc.EntityID, doc.ItemID), fileName, content,
@@ -326,7 +326,7 @@ namespace Lannera.Afx.Services.Documents
             switch ((DocumentStoreTypeEnum)documentStoreLocation.DocumentStoreTypeID)
             {
                 case DocumentStoreTypeEnum.SharePoint2010:
-                    using (SPListService service = (documentStoreLocation.AuthTypeID == 1) ? new SPListService() : new SPListService(new NetworkCredential(documentStoreLocation.AuthUser, documentStoreLocation.AuthPassword, documentStoreLocation.AuthDomain)))
+                    using (SPListService service = ((LocationAuthTypeEnum)documentStoreLocation.AuthTypeID == LocationAuthTypeEnum.Anonymous) ? new SPListService() : new SPListService(new NetworkCredential(documentStoreLocation.AuthUser, documentStoreLocation.AuthPassword, documentStoreLocation.AuthDomain)))
                     {
                         string connectionString = documentStoreLocation.ConnectionString;
                         string fileFolder = GetFolderName(doc.EntityID, doc.ItemID);

@@ -61,8 +61,8 @@ namespace Lannera.Afx.Services.Forms
 
         public IEnumerable<ChecklistTemplateQuestion> GetChecklistTemplateQuestionsAll(int entityID, long itemID)
         {
-            // Limited to questions whose template has status 2.
-            return Context.ChecklistTemplateQuestions.Include("ChecklistTemplate").Where(q => q.ChecklistTemplate.EntityID == entityID && q.ChecklistTemplate.ItemID == itemID && q.ChecklistTemplate.ChecklistTemplateStatusID == 2 && q.IsCancelled == false).OrderBy(q => q.OrderBy);
+            // Limited to questions whose template is active.
+            return Context.ChecklistTemplateQuestions.Include("ChecklistTemplate").Where(q => q.ChecklistTemplate.EntityID == entityID && q.ChecklistTemplate.ItemID == itemID && q.ChecklistTemplate.ChecklistTemplateStatusID == (short)ChecklistTemplateStatusEnum.Active && q.IsCancelled == false).OrderBy(q => q.OrderBy);
         }
 
         public IEnumerable<ChecklistResult> GetChecklistResults(int entityID, long itemID)
