@@ -248,8 +248,7 @@ namespace Lannera.Afx.Services.Documents
                 }
                 mimetype = m;
             }
-            DocumentMimeType output = mimetype;
-            return output;
+            return mimetype;
         }
 
         /// <summary>
@@ -385,10 +384,8 @@ namespace Lannera.Afx.Services.Documents
 
         public string GetSysSetting(string settingName)
         {
-            string settingValue = null;
-            settingValue = Context.Database.SqlQuery<string>(
+            return Context.Database.SqlQuery<string>(
                 "SELECT System.Fn_GetSettingValue(@SettingName)", new SqlParameter("@SettingName", settingName)).FirstOrDefault();
-            return settingValue;
         }
 
 

@@ -173,9 +173,7 @@ namespace Lannera.Afx.Services.Forms
         public Form GetFormForWorkflow(long workflowID)
         {
             // Takes the first form for the workflow, or null.
-            Form wfForm = Context.Forms.Where(q => q.WorkflowID == workflowID).FirstOrDefault();
-
-            return wfForm;
+            return Context.Forms.Where(q => q.WorkflowID == workflowID).FirstOrDefault();
         }
 
         /// <summary>
